@@ -1,0 +1,63 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class InternetConnectionChecker : MonoBehaviour
+{
+	public static InternetConnectionChecker Shared { get; private set; }
+	
+	
+	public bool HasInternet { get; private set; }
+	
+	void Awake()
+	{
+		DontDestroyOnLoad( this.gameObject );
+		Shared = this;
+
+		HasInternet = false;
+		TestConnection();
+	}
+
+
+	#region internet connection helpers
+	
+	/// <summary>
+	/// Any non-empty, error-free response counts as online; HasInternet stays false until the first
+	/// check finishes.
+	/// </summary>
+	public void TestConnection(Action<bool> callback = null)
+	{
+		StartCoroutine( "WebRequest", new object[]{ "http://www.google.com", new Action<WWW>((www) =>
+		{
+			if( string.IsNullOrEmpty( www.error ) && !string.IsNullOrEmpty( www.text ) )
+			{
+				HasInternet = true;
+			}
+			else
+			{
+				HasInternet = false;
+			}
+			
+			if( callback != null )
+				callback( HasInternet );
+		}) } );
+	}
+	
+	/// <summary>
+	/// The wait spins inside one call, not across frames, so the main thread is held until the
+	/// request completes.
+	/// </summary>
+	IEnumerator WebRequest(string url, Action<WWW> callback)
+	{
+		WWW www = new WWW( url );
+		while( !www.isDone )
+		{
+		}
+		
+		callback( www );
+		
+		return null;
+	}
+	#endregion
+}
