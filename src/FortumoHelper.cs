@@ -51,6 +51,10 @@ public class FortumoHelper : Singleton<FortumoHelper> {
 		}
 	}
 
+	private void Start() {
+		FetchIsSupportedAsync(ok => { if (ok) { FetchPrices(); CheckUnprocessedPayments(); } });
+	}
+
 	private void CheckUnprocessedPayments() {
 		// Uses the first item's credentials for the history query; items must not be empty.
 		MpUtils.QueryPurchaseHistory(items[0].GetServiceId(), items[0].GetInappSecret(), (List<PaymentResponse> list) =>

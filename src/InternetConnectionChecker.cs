@@ -48,14 +48,14 @@ public class InternetConnectionChecker : MonoBehaviour
 	/// The wait spins inside one call, not across frames, so the main thread is held until the
 	/// request completes.
 	/// </summary>
-	IEnumerator WebRequest(string url, Action<WWW> callback)
+	IEnumerator WebRequest(object[] p)
 	{
-		WWW www = new WWW( url );
+		WWW www = new WWW( (string)p[0] );
 		while( !www.isDone )
 		{
 		}
 		
-		callback( www );
+		((Action<WWW>)p[1])( www );
 		
 		return null;
 	}

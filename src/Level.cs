@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public class Level : MonoBehaviour
+public class Level : MonoBehaviour, LevelCollisionData
 {
 	public Player player;
 
@@ -31,7 +31,7 @@ public class Level : MonoBehaviour
 	// Use this for initialization
 	void Start() 
 	{
-	
+		enemies = new List<BaseEnemy>(GetComponentsInChildren<BaseEnemy>(true));
 	}
 	
 	// Update is called once per frame
@@ -48,6 +48,7 @@ public class Level : MonoBehaviour
 		if (Level.Ptr != null && Level.Ptr != this)
 		{
 			Object.Destroy(gameObject);
+			return;
 		}
 		
 		Level.Ptr = this; 
@@ -219,6 +220,29 @@ public class Level : MonoBehaviour
 			if (GetData(x, i) > 0)
 			{
 				return new Vector3(position.x, i + 1, position.z);
+			}
+		}
+		
+		return position;
+	}
+	
+	/// <summary>
+	/// GetGroundPosition's scan along direction: from one cell before the position through five cells.
+	/// On direction's axis the position moves to the first solid cell's index (its lower or left edge),
+	/// inside which a saw then sets itself against the open face.
+	/// </summary>
+	public Vector3 GetGroundPositionWithDirection( Vector3 position, Vector3 direction )
+	{
+		int dx = (int) direction.x;
+		int dy = (int) direction.y;
+		int x = (int) position.x - dx;
+		int y = (int) position.y - dy;
+		
+		for (int i=0; i<5; i++, x+=dx, y+=dy)
+		{
+			if (GetData(x, y) > 0)
+			{
+				return new Vector3(dx != 0 ? x : position.x, dy != 0 ? y : position.y, position.z);
 			}
 		}
 		

@@ -13,6 +13,7 @@ public class LevelPowerups : MonoBehaviour
     {
         Color c = Color.white;
         c.a = alpha;
+        foreground.material.color = c;
 		
 		HUDManager.shared.ActivatePowerupIndicator(PowerupType.XRAY);
     }

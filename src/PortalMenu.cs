@@ -90,7 +90,7 @@ public class PortalMenu : MonoBehaviour
 	private void LoadSpecialLevels() {
 		string url = IGBackend.GetBackendURL ("/hp_special_levels/list.php");
 
-        IGBackend.Ptr().Request(url, null, www => {
+        IGBackend.Ptr().Request(url, (SimpleJson.JsonObject)null, www => {
 			if (www.error != null)
             {
 				Debug.LogError(www.error);

@@ -49,7 +49,7 @@ public class PortalMenuItem : MonoBehaviour
     {
         this.version = version;
         levelID = id;
-        inapp = new Inapp("SPECIAL" + levelID, false, "none");
+        inapp = new Inapp("SPECIAL_" + levelID, false, "none");
         UpdateButtons();
 
         if (rating > 0)

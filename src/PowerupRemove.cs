@@ -38,11 +38,8 @@ public class PowerupRemove : MonoBehaviour
 
         float reduction = DeltaTime.time * 3f;
 
-        // Horizontal drag only runs while velocity.x is below the per-frame reduction.
-        if (reduction > velocity.x)
-        {
-            velocity.x -= reduction;
-        }
+        // Horizontal drag slows velocity.x toward 0.
+        velocity.x -= Mathf.Clamp(velocity.x, -reduction, reduction);
 
         transform.position += velocity * DeltaTime.time;
     }

@@ -60,9 +60,7 @@ public class Saw : BaseEnemy
 			originalDirection = mDirection;
 		}
 		
-		// Starts at plain speed, ignoring mDirection; only Reset and Turn multiply by the
-		// direction.
-		mVelocity = enemySpeed;
+		mVelocity = enemySpeed * mDirection;
 
 		animator.AddAnimationClip("walk", "saw", 3, 0.1f, true);
 		animator.PlayAnimation("walk", false);

@@ -315,7 +315,7 @@ public class ShopItemController : MonoBehaviour
             string receipt = Base64Encode(obj.Receipt);
             if (!CloudPlayerPrefs.Ptr().GetStringList("UNIBILL_RECEIPTS").Contains(receipt))
             {
-                CloudPlayerPrefs.Ptr().GetStringList("UNIBILL_RECEIPTS").Add(receipt);
+                CloudPlayerPrefs.Ptr().AddStringToList("UNIBILL_RECEIPTS", receipt);
                 GiveReward(itemID);
                 GA.API.Business.NewEvent(itemID, obj.PurchasedItem.isoCurrencySymbol, (int)(obj.PurchasedItem.priceInLocalCurrency * 100));
             }

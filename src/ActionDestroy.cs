@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ActionDestroy : ActionRemoveSelf
+{
+	public ActionDestroy(GameObject go) : base(go)
+	{
+	}
+}

@@ -1,0 +1,7 @@
+public enum EnemyState
+{
+	IDLE,
+	WALK,
+	TURN,
+	DIE
+}
