@@ -21,8 +21,9 @@ public static class Program
 		menu.cam = cam;
 		menu.levelPrefab = Resources.Load<GameObject>("Prefabs/PortalMenuItem");
 		menu.moveBase = Child(menuObject, "MoveBase").transform;
-		Child(menu.moveBase.gameObject, "UnlockAllOffer");
-		menu.scrollList = Child(menu.moveBase.gameObject, "ScrollList");
+		// The list scrolls with moveBase; its first child is the unlock-all offer, the rows follow it.
+		menu.scrollList = menu.moveBase.gameObject;
+		menu.shop_item = Child(menu.scrollList, "UnlockAllOffer").AddComponent<ShopItem>();
 		menu.scrollTop = Child(menuObject, "ScrollTop").transform;
 		menu.scrollBottom = Child(menuObject, "ScrollBottom").transform;
 		menu.scrollBottom.localPosition = new Vector3(0, -8, 0);
@@ -33,7 +34,6 @@ public static class Program
 		menu.loadingProgressBar.progressBar = menu.loadingProgressBar.gameObject.AddComponent<tk2dSlicedSprite>();
 		menu.starLabel = Child(menuObject, "StarLabel").AddComponent<tk2dTextMesh>();
 		menu.iapLabel = Child(menuObject, "UnlockAllPrice").AddComponent<tk2dTextMesh>();
-		menu.shop_item = menuObject.AddComponent<ShopItem>();
 		menu.shop_item.id = "SPECIAL_UNLOCK_ALL";
 		menu.shop_item.realMoney = 1.99f;
 		menuObject.SetActive(true);

@@ -43,6 +43,7 @@ public abstract class GameTest : IDisposable
 		Everyplay.IsRecording = false;
 		GooglePlayGames.PlayGamesPlatform.TestDecline = false;
 		GA.Events.Clear();
+		ServerDown();
 	}
 
 	public void Dispose() => EngineHost.Reset();
@@ -58,14 +59,19 @@ public abstract class GameTest : IDisposable
 	{
 		string config = Path.Combine(AppContext.BaseDirectory, "Resources", "IGBackend", "config.json");
 		server ??= BackendServer.Start(config, "http://127.0.0.1:0");
+		PointAt(server.Urls.First());
+	}
+
+	/// Points the game at a port where nothing listens, as when the server is down (every test starts so).
+	protected static void ServerDown() => PointAt("http://127.0.0.1:9");
+
+	static void PointAt(string url)
+	{
 		JsonObject json = IGBackend.LoadConfig();
-		IGBackend.baseURL = server.Urls.First();
+		IGBackend.baseURL = url;
 		IGBackend.token = json["token"].ToString();
 		IGBackend.game_id = int.Parse(json["game_id"].ToString());
 	}
-
-	/// Points the game at a port where nothing listens, as when the server is down.
-	protected static void ServerDown() => IGBackend.baseURL = "http://127.0.0.1:9";
 
 	protected static Camera MakeCamera()
 	{

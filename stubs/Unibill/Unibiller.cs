@@ -1,4 +1,4 @@
-// Stand-in for the Unibill store-billing plug-in: products from Unibill/products.json beside it (or Initialise's file); the store answers unpaid. Test switches: Unibiller.TestPayAll (purchases are paid), Unibiller.TestReceipt (non-null: the receipt every paid purchase gets, for duplicates), Unibiller.TestOwned (id -> receipt of what the account owns, reported by restoreTransactions; a paid non-consumable joins it).
+// Stand-in for the Unibill store-billing plug-in: products from Unibill/products.json beside it (or Initialise's file); the store answers unpaid. Test switches: Unibiller.TestPayAll (purchases are paid), Unibiller.TestReceipt (non-null: the receipt every paid purchase gets, for duplicates), Unibiller.TestOwned (id -> receipt of what the account owns, reported by restoreTransactions on the next frame; a paid non-consumable joins it).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,12 +52,19 @@ public static class Unibiller
 		onPurchaseCompleteEvent?.Invoke(new PurchaseEvent(item, receipt));
 	}
 
-	public static void restoreTransactions()
+	// Like the store, answers later: on the next frame.
+	public static void restoreTransactions() => new UnityEngine.GameObject("UnibillRestore").AddComponent<Restore>();
+
+	class Restore : UnityEngine.MonoBehaviour
 	{
-		if (Initialised)
-			foreach (KeyValuePair<string, string> owned in new List<KeyValuePair<string, string>>(TestOwned))
-				if (mItems.ContainsKey(owned.Key))
-					onPurchaseCompleteEvent?.Invoke(new PurchaseEvent(mItems[owned.Key], owned.Value));
-		onTransactionsRestored?.Invoke(Initialised);
+		void Update()
+		{
+			Destroy(gameObject);
+			if (Initialised)
+				foreach (KeyValuePair<string, string> owned in new List<KeyValuePair<string, string>>(TestOwned))
+					if (mItems.ContainsKey(owned.Key))
+						onPurchaseCompleteEvent?.Invoke(new PurchaseEvent(mItems[owned.Key], owned.Value));
+			onTransactionsRestored?.Invoke(Initialised);
+		}
 	}
 }
