@@ -9,7 +9,6 @@ public static class Program
 {
 	public static int Main()
 	{
-		EngineHost.Reset();
 		Initializer.InitAllIfNeeded();
 
 		// The PortalMenu scene's objects, as the scene file would hold them.
@@ -47,7 +46,7 @@ public static class Program
 		{
 			string buttons = string.Join(" ", new[] { row.buyButton, row.playButton, row.offlineContainer }.Where(b => b.activeSelf).Select(b => b.name));
 			Console.WriteLine(row.idLabel.text + " | " + row.difficultyLabel.text + " | price " + row.priceLabel.text + " | " + buttons
-				+ " | picture " + (row.screenshot.material.mainTexture == row.offlineLevelPicture ? "placeholder" : "from server"));
+				+ " | picture " + (row.screenshot.material.mainTexture == row.offlineLevelPicture ? "placeholder" : "loaded"));
 		}
 		return shown ? 0 : 1;
 	}

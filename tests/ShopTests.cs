@@ -124,6 +124,11 @@ public class ShopTests : GameTest
 		Assert.False(LevelManager.IsLevelLocked(40));
 		Assert.True(InappManager.Ptr().GetInapp("HAT_CROWN").IsBought());
 		Assert.Equal(500, Ice);
+		// The reloaded world map tells the player once.
+		new GameObject("HUD").AddComponent<WorldMapHUDManager>();
+		EngineHost.RunFrames();
+		Assert.Equal(Localization.GetLocalizedString("GAME_UNLOCKED"), Message);
+		Assert.False(WorldMapHUDManager.GameWasUnlocked);
 	}
 
 	[Fact]

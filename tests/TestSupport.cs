@@ -28,6 +28,7 @@ public abstract class GameTest : IDisposable
 		WorldMapHUDManager.GameWasUnlocked = false;
 		ShopItem.iapPrices.Clear();
 		InfoPopup.delay = 0;
+		typeof(Unibiller).GetProperty("Initialised").SetValue(null, false);
 		Unibiller.TestPayAll = false;
 		Unibiller.TestReceipt = null;
 		Unibiller.TestOwned.Clear();
