@@ -4,12 +4,12 @@ public static class MyMath
 {
 	public static float Lerp(float a, float b, float t)
 	{
-		return a + (b - a) * Mathf.Clamp01(t);
+		return Mathf.Lerp(a, b, t);
 	}
 
 	public static Color ColorLerp(Color a, Color b, float t)
 	{
-		return new Color(Lerp(a.r, b.r, t), Lerp(a.g, b.g, t), Lerp(a.b, b.b, t), Lerp(a.a, b.a, t));
+		return Color.Lerp(a, b, t);
 	}
 
 	/// <summary>

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
@@ -126,8 +127,24 @@ namespace UnityEngine
 
 		// A value Unity would serialize; anything else keeps what the fresh object's constructor gave it.
 		static bool Copyable(object v) => v is null || v.GetType().IsValueType || v is string || v is Object || v is Array
-			|| (v is IList && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>))
-			|| SerClass(v.GetType());
+			|| IsList(v.GetType()) || SerClass(v.GetType());
+
+		internal static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+
+		// A new array or List<T> of type t holding the items (Instantiate's copies, the prefab loader's values).
+		internal static object Collection(Type t, IEnumerable<object> items)
+		{
+			object[] all = items.ToArray();
+			if (t.IsArray)
+			{
+				Array a = Array.CreateInstance(t.GetElementType(), all.Length);
+				for (int i = 0; i < all.Length; i++) a.SetValue(all[i], i);
+				return a;
+			}
+			var list = (IList)Activator.CreateInstance(t);
+			foreach (object x in all) list.Add(x);
+			return list;
+		}
 
 		internal static bool SerClass(Type t) => t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
 			&& !typeof(Object).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly;
@@ -136,18 +153,7 @@ namespace UnityEngine
 		{
 			if (v is null || v is string || v.GetType().IsValueType) return v;
 			if (v is Object o) return map.TryGetValue(o, out object m) ? m : o;
-			if (v is Array a)
-			{
-				var na = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
-				for (int i = 0; i < a.Length; i++) na.SetValue(Map(a.GetValue(i), map), i);
-				return na;
-			}
-			if (v is IList l && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>))
-			{
-				var nl = (IList)Activator.CreateInstance(v.GetType());
-				foreach (object e in l) nl.Add(Map(e, map));
-				return nl;
-			}
+			if (v is Array || IsList(v.GetType())) return Collection(v.GetType(), ((IEnumerable)v).Cast<object>().Select(e => Map(e, map)));
 			if (!SerClass(v.GetType())) return v;
 			object n = RuntimeHelpers.GetUninitializedObject(v.GetType());
 			for (Type t = v.GetType(); t != null && t != typeof(object); t = t.BaseType)

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Resources (files under EngineHost.ResourcesPath) and the loader of JSON prefab files.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -143,18 +142,9 @@ namespace UnityEngine
 					if (t == typeof(Vector2)) return new Vector2(F(0), F(1));
 					if (t == typeof(Vector3)) return new Vector3(F(0), F(1), F(2));
 					if (t == typeof(Color)) return new Color(F(0), F(1), F(2), v.GetArrayLength() > 3 ? F(3) : 1f);
-					Type elem = t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0]
+					Type elem = t.IsArray ? t.GetElementType() : Cloner.IsList(t) ? t.GetGenericArguments()[0]
 						: throw new InvalidDataException(file + ": a JSON array for a " + t.Name);
-					object[] items = v.EnumerateArray().Select(x => Value(x, elem, all, file)).ToArray();
-					if (t.IsArray)
-					{
-						Array a = Array.CreateInstance(elem, items.Length);
-						for (int i = 0; i < items.Length; i++) a.SetValue(items[i], i);
-						return a;
-					}
-					var list = (IList)Activator.CreateInstance(t);
-					foreach (object x in items) list.Add(x);
-					return list;
+					return Cloner.Collection(t, v.EnumerateArray().Select(x => Value(x, elem, all, file)));
 				default:
 					if (v.TryGetProperty("ref", out JsonElement r))
 						return Target(all.FirstOrDefault(g => g.name == r.GetString()) ?? throw new InvalidDataException(file + ": no object " + r.GetString()), t);
