@@ -148,7 +148,8 @@ public class IGBackend : MonoBehaviour
         parameters["player"] = player_id;
         parameters["device"] = GetDeviceIDString();
         parameters["token"] = token;
-        parameters["country"] = country_id;
+        if (!parameters.ContainsKey("country"))
+            parameters["country"] = country_id;
 
         //hash
         parameters["hash"] = MD5("IG" + game_id + "SALT_PART_1" + platform_id + "Super" + GetDeviceIDString() + "SALT_PART_2" + token);

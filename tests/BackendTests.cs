@@ -65,7 +65,8 @@ public class BackendTests : GameTest
 		Assert.True(Logged("Tried to load older save (progress)"));
 	}
 
-	[Fact] // Job 5: posted scores come back ranked; no post before login; the native score reaches Play Games.
+	[Fact] // Job 5: posted scores come back ranked, by the country asked for; no post before login; the native score
+	// fails quietly before sign-in and reaches Play Games after it.
 	public void HighscoresRankPostedScores()
 	{
 		IGBackend b = IGBackend.Ptr();
@@ -83,7 +84,13 @@ public class BackendTests : GameTest
 		Assert.True(EngineHost.RunUntil(() => list != null));
 		Assert.Equal(new[] { (1, 900), (2, 300) }, list.Select(v => (v.rank, v.score)));
 		Assert.Equal(Server(s => s.Country), list[0].countryCode);
+		List<IGBackend.HighScoreValue> other = null;
+		b.HighscoresList(51, 0, 10, 999, IGBackend.HighscoreType.TODAY, l => other = l);
+		Assert.True(EngineHost.RunUntil(() => other != null));
+		Assert.Empty(other);
 		bool? ok = null;
+		b.PostScoreNative(1, "board", r => ok = r);
+		Assert.False(ok);
 		Initializer.InitSocial(signedIn => b.PostScoreNative(1234, "board", r => ok = r));
 		Assert.True(ok);
 		Assert.Contains(("board", 1234L), PlayGamesPlatform.Instance.Scores);

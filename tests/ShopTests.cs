@@ -183,8 +183,13 @@ public class ShopTests : GameTest
 		Assert.Equal(ice, Ice);
 		Assert.Equal(message, Message);
 		Assert.Equal(popup != null, Find("NoSurveyFoundPopup") != null);
-		EngineHost.RunFrames();
+		EngineHost.RunFrames(30);
 		Assert.False(LoadingPopup.IsOpen() || Singleton<PollFishHelper>.Ptr().IsPaused);
+		int open = Popup.count;
+		Find("NoSurveyFoundPopup")?.GetComponent<Popup>().Close();
+		EngineHost.RunFrames(30);
+		Assert.Null(Find("NoSurveyFoundPopup"));
+		Assert.Equal(popup != null ? open - 1 : open, Popup.count);
 	}
 
 	[Fact]

@@ -73,7 +73,6 @@ namespace GooglePlayGames
 
 			public bool authenticated => mSignedIn && !TestDecline;
 			public string userName => authenticated ? Environment.UserName : "";
-			public string id => authenticated ? "local-" + Environment.UserName : "";
 
 			public void Authenticate(Action<bool> callback)
 			{

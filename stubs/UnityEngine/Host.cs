@@ -40,6 +40,7 @@ namespace UnityEngine
 			Labels.Clear();
 			Platform = MachinePlatform();
 			DeviceId = null;
+			Social.Active = null;
 			Resources.UnloadUnusedAssets();
 			PlayerPrefs.Clear();
 			if (tempDir != null && Directory.Exists(tempDir))
