@@ -9,7 +9,7 @@ public class FPSCounter : MonoBehaviour {
 	private float[] previousDeltaTimes = new float[20];
 	
 	private float minFPS = 60;
-	int fps = 0;
+	int currentFPS = 0;
 	
 	// Use this for initialization
 	void Start () 
@@ -41,11 +41,11 @@ public class FPSCounter : MonoBehaviour {
 	// Update is called once per frame
 	void Update () 
 	{
-		fps = CalculateFPS();
+		currentFPS = CalculateFPS();
 	}
 	
 	void OnGUI()
 	{
-		GUILayout.Label(fps + " FPS");
+		GUILayout.Label(currentFPS + " FPS");
 	}
 }

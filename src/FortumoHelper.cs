@@ -52,7 +52,12 @@ public class FortumoHelper : Singleton<FortumoHelper> {
 	}
 
 	private void Start() {
-		FetchIsSupportedAsync(ok => { if (ok) { FetchPrices(); CheckUnprocessedPayments(); } });
+		FetchIsSupportedAsync((bool ok) => {
+			if (ok) {
+				FetchPrices();
+				CheckUnprocessedPayments();
+			}
+		});
 	}
 
 	private void CheckUnprocessedPayments() {

@@ -18,8 +18,10 @@ namespace IGBackendPlugin
 
 		public static void SaveGame(string name, byte[] data, Action<SavedGameRequestStatus> callback)
 		{
-			Open(name, (status, game) => {
-				if (status != SavedGameRequestStatus.Success) {
+			Open(name, (status, game) =>
+			{
+				if (status != SavedGameRequestStatus.Success)
+				{
 					callback(status);
 					return;
 				}
@@ -30,8 +32,10 @@ namespace IGBackendPlugin
 
 		public static void LoadGame(string name, Action<SavedGameRequestStatus, byte[]> callback)
 		{
-			Open(name, (status, game) => {
-				if (status != SavedGameRequestStatus.Success) {
+			Open(name, (status, game) =>
+			{
+				if (status != SavedGameRequestStatus.Success)
+				{
 					callback(status, null);
 					return;
 				}

@@ -43,7 +43,8 @@ public static class LevelManager
 
 	public static void PurchaseAllLevels()
 	{
-		for (int i = 1; i <= levelCount; i++) {
+		for (int i = 1; i <= levelCount; i++)
+		{
 			P.SetInt("level_" + i + "_unlocked", 1);
 			P.SetInt("inapp_PURCHASE_LEVEL" + i, 1);
 		}

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The particle effects: Sparkle for pick-ups, Die for enemy deaths. Nothing draws here, so each effect
-/// keeps the particles it emitted and where and in what colour the last burst was.
+/// keeps the count of the particles it emitted.
 /// </summary>
 public class ParticleManager
 {
@@ -10,38 +10,34 @@ public class ParticleManager
 	public static ParticleManager Die = new ParticleManager();
 
 	public int emitted;
-	public Vector3 lastPosition;
-	public Color lastColor;
 
 	public void SmallEffect(Vector3 position)
 	{
-		Emit(position, 8, Color.white);
+		Emit(8);
 	}
 
 	public void KeyEffect(Vector3 position)
 	{
-		Emit(position, 24, Color.white);
+		Emit(24);
 	}
 
 	public void MediumEffect(Vector3 position)
 	{
-		Emit(position, 12, Color.white);
+		Emit(12);
 	}
 
 	public void PowerupEffect(Vector3 position)
 	{
-		Emit(position, 16, Color.white);
+		Emit(16);
 	}
 
 	public void DestroyEffect(Vector3 position, Color color)
 	{
-		Emit(position, 20, color);
+		Emit(20);
 	}
 
-	void Emit(Vector3 position, int count, Color color)
+	void Emit(int count)
 	{
 		emitted += count;
-		lastPosition = position;
-		lastColor = color;
 	}
 }

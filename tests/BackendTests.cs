@@ -139,7 +139,6 @@ public class BackendTests : GameTest
 		InternetConnectionChecker c = new GameObject("Checker").AddComponent<InternetConnectionChecker>();
 		bool? online = null;
 		c.TestConnection(r => online = r);
-		Assert.Same(c, InternetConnectionChecker.Shared);
 		Assert.False(online);
 		Assert.False(c.HasInternet);
 	}

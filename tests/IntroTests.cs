@@ -5,7 +5,7 @@ using Xunit;
 
 public class IntroTests : GameTest
 {
-	internal static void Near(Vector3 want, Vector3 got) => Assert.True(Vector3.Distance(want, got) < 1e-3f, got.ToString());
+	internal static void Near(Vector3 want, Vector3 got) => Assert.True((want - got).sqrMagnitude < 1e-6f, got.ToString());
 
 	static IntroScreen MakeIntro(out GameObject intro, out GameObject button)
 	{
@@ -68,7 +68,7 @@ public class IntroTests : GameTest
 		GameObject go = new GameObject("Fade", typeof(MeshFilter), typeof(MeshRenderer));
 		IntroMesh m = go.AddComponent<IntroMesh>();
 		Vector3[] corners = { new(-1, -1, 0), new(-1, 1, 0), new(1, 1, 0), new(1, -1, 0) };
-		Transform[] p = corners.Select(v => new GameObject().transform).ToArray();
+		Transform[] p = corners.Select(v => new GameObject("Corner").transform).ToArray();
 		for (int i = 0; i < 4; i++) p[i].localPosition = corners[i];
 		(m.p1, m.p2, m.p3, m.p4, m.delay) = (p[0], p[1], p[2], p[3], 0.5f);
 		Renderer r = go.GetComponent<MeshRenderer>();
@@ -120,7 +120,7 @@ public class IntroTests : GameTest
 		GameObject menu = new GameObject("Menu");
 		menu.transform.position = new Vector3(1, 2, 0);
 		MainMenuAd ad = new GameObject("Ad").AddComponent<MainMenuAd>();
-		ad.transform.SetParent(menu.transform);
+		ad.transform.parent = menu.transform;
 		(ad.target, ad.targetLocalPosition, ad.startDelay, ad.duration) = (menu.transform, new Vector3(0, -1, 0), 0.5f, 0.25f);
 		EngineHost.RunFrames(60);
 		Assert.False(ad.gameObject.activeSelf);

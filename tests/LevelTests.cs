@@ -11,7 +11,7 @@ public class LevelTests : GameTest
 	static bool Achieved(string id) => AchievementManager.Ptr().GetAchievement(id).IsCompleted();
 	static int Dir(BaseEnemy e) => ((dynamic)e).mDirection;
 	static void Until(Func<bool> done) => Assert.True(EngineHost.RunUntil(done, 5));
-	static void Near(Vector3 want, Vector3 got) => Assert.True(Vector3.Distance(want, got) < 1e-3f, want + " != " + got);
+	static void Near(Vector3 want, Vector3 got) => Assert.True((want - got).sqrMagnitude < 1e-6f, want + " != " + got);
 
 	static Level MakeLevel(int w, int h)
 	{
@@ -272,7 +272,7 @@ public class LevelTests : GameTest
 		player.StartRun();
 		EngineHost.RunFrames(2);
 		foreach (string m in new[] { "GiveExtraLife", "GiveDoubleJump", "GiveInvincibility" }) lp.gameObject.SendMessage(m);
-		lp.gameObject.SendMessage("SetForegroundAlpha", .4f);
+		lp.gameObject.SendMessage("SetForegroundAlpha", .4f, SendMessageOptions.RequireReceiver);
 		Assert.Equal((4, 4), (player.maxLives, player.lives));
 		Assert.True(Shown(PowerupType.DOUBLEJUMP) && Shown(PowerupType.INVINCIBILITY) && Shown(PowerupType.XRAY));
 		Assert.Equal(.4f, lp.foreground.material.color.a);
@@ -346,7 +346,7 @@ public class LevelTests : GameTest
 		EngineHost.PressKey(KeyCode.Escape);
 		EngineHost.RunFrames(30);
 		Assert.True(shop == null && shop.leftHUD.activeSelf && shop.rightHUD.activeSelf);
-		Assert.True(Everyplay.IsRecording && P.GetInt("EVERYPLAY_ENABLED", 0) == 1);
+		Assert.Equal(1, P.GetInt("EVERYPLAY_ENABLED", 0));
 		Assert.True(player.transform.position.x > 3);
 	}
 

@@ -70,9 +70,9 @@ public class PopupTests : GameTest
 	{
 		EngineHost.DeviceId = "dev 1";
 		InfoPopup info = MakeInfo(out _);
-		info.SendMessage("OpenPrivacyPolicy");
-		info.SendMessage("ContactSupport");
-		info.SendMessage("OpenCredits");
+		info.gameObject.SendMessage("OpenPrivacyPolicy");
+		info.gameObject.SendMessage("ContactSupport");
+		info.gameObject.SendMessage("OpenCredits");
 		EngineHost.RunFrames();
 		Assert.Equal(new[] { "https://www.game-studio.example/privacy",
 			"https://www.game-studio.example/contact-support?your-device=dev+1" }, EngineHost.OpenedURLs);
@@ -87,19 +87,19 @@ public class PopupTests : GameTest
 		Unibiller.TestOwned["UNLOCK_ALL"] = "r1";
 		InfoPopup info = MakeInfo(out _);
 		EngineHost.RunFrames();
-		info.SendMessage("RestorePurchases");
+		info.gameObject.SendMessage("RestorePurchases");
 		Assert.True(LoadingPopup.IsOpen());
 		EngineHost.RunFrames(2);
 		Assert.False(LoadingPopup.IsOpen());
 		Assert.Equal(1, CloudPlayerPrefs.Ptr().GetInt("UNLOCK_ALL", 0));
 		Assert.True(System.IO.File.Exists(Application.persistentDataPath + "/CloudPlayerPrefs.save"));
 		Assert.Equal("Your purchases have been restored.", TakeMessage());
-		info.SendMessage("RestorePurchases");
+		info.gameObject.SendMessage("RestorePurchases");
 		EngineHost.RunFrames(2);
 		Assert.Equal(2, EngineHost.Logs.Count(l => l.StartsWith("(restore)")));
 		TakeMessage();
-		Unibiller.Initialise("none.json");
-		info.SendMessage("RestorePurchases");
+		typeof(Unibiller).GetProperty("Initialised").SetValue(null, false);
+		info.gameObject.SendMessage("RestorePurchases");
 		EngineHost.RunFrames(2);
 		Assert.Equal("The purchase failed.", TakeMessage());
 	}
@@ -130,7 +130,7 @@ public class PopupTests : GameTest
 	{
 		MakeCamera();
 		PopupHelper.LoadingPurchase();
-		TextMeshPro label = LoadingPopup.GetInstance().GetComponentInChildren<TextMeshPro>();
+		TextMeshPro label = LoadingPopup.GetInstance().gameObject.GetComponentInChildren<TextMeshPro>();
 		string seen = "";
 		for (int i = 0; i < 5; i++)
 		{

@@ -82,12 +82,12 @@ public class PortalTests : GameTest
 		GameObject[] bases = { hud.buttonBase = Child(hud.gameObject, "B"), hud.icecreamBase = Child(hud.gameObject, "I"), hud.starBase = Child(hud.gameObject, "S") };
 		Assert.False(MakePortal().portalRoot.activeSelf);
 		P.SetInt("level_21_unlocked", 1);
-		Assert.Equal("xx/xx", MakePortal().starLabel.shownText);
+		Assert.Equal("xx/xx", MakePortal().starLabel.text);
 		P.SetInt("portal_stars_collected", 7);
 		P.SetInt("portal_stars_mx", 12);
 		Portal open = MakePortal();
 		Assert.True(open.portalRoot.activeSelf);
-		Assert.Equal("7/12", open.starLabel.shownText);
+		Assert.Equal("7/12", open.starLabel.text);
 		AchievementManager.Ptr().cam = cam;
 		open.OpenPortalMenu();
 		EngineHost.RunFrames(6);
@@ -111,16 +111,16 @@ public class PortalTests : GameTest
 		Assert.True(EngineHost.RunUntil(() => !m.loadingText.activeSelf));
 		Assert.Equal("", Application.loadedLevelName);
 		PortalMenuItem[] rows = Rows(m);
-		Assert.Equal(new[] { "Special 1", "Special 2", "Special 3", "Special 4" }, rows.Select(r => r.idLabel.shownText));
-		Assert.Equal(new[] { "Easy", "Normal", "Hard", "Impossible" }, rows.Select(r => r.difficultyLabel.shownText));
+		Assert.Equal(new[] { "Special 1", "Special 2", "Special 3", "Special 4" }, rows.Select(r => r.idLabel.text));
+		Assert.Equal(new[] { "Easy", "Normal", "Hard", "Impossible" }, rows.Select(r => r.difficultyLabel.text));
 		Assert.Equal(new[] { new Color(.52f, 1, .43f), new Color(1, 1, .43f), new Color(1, .52f, .3f), new Color(.4f, .4f, .4f) }, rows.Select(r => r.difficultyLabel.color));
-		Assert.Equal(new[] { "100", "150", "200", "250" }, rows.Select(r => r.priceLabel.shownText));
+		Assert.Equal(new[] { "100", "150", "200", "250" }, rows.Select(r => r.priceLabel.text));
 		Assert.Equal(new[] { "levelStar3", "levelStar1" }, rows.Take(2).Select(r => r.starSprite.spriteName));
 		Assert.Equal(new[] { true, true, false, false }, rows.Select(r => r.starSprite.gameObject.activeSelf));
 		Assert.Equal(new[] { false, true, false, false }, rows.Select(r => r.key.activeSelf));
 		Assert.All(rows, r => Assert.True(r.buyButton.activeSelf && !r.playButton.activeSelf && !r.offlineContainer.activeSelf));
 		Assert.Equal(-4.2f, rows[1].transform.localPosition.y, 3);
-		Assert.Equal("4/12", m.starLabel.shownText);
+		Assert.Equal("4/12", m.starLabel.text);
 		Assert.Equal((4, 12, 700), (P.GetInt("portal_stars_collected", 0), P.GetInt("portal_stars_mx", 0), P.GetInt("previousPlayedLevel", 0)));
 		Assert.False(PortalMenu.IsOffline);
 		EngineHost.PressKey(KeyCode.Escape);
@@ -171,7 +171,7 @@ public class PortalTests : GameTest
 			P.SetInt("level_" + i + "_rating", Math.Clamp(stars - 3 * i + 3, 0, 3));
 		PortalMenu m = Menu();
 		Assert.True(EngineHost.RunUntil(() => !m.loadingText.activeSelf));
-		Assert.Equal(stars + "/45", m.starLabel.shownText);
+		Assert.Equal(stars + "/45", m.starLabel.text);
 		Assert.Equal(two, AchievementManager.Ptr().GetAchievement("THREE_STARS2_SPECIAL").IsCompleted());
 		Assert.Equal(three, AchievementManager.Ptr().GetAchievement("THREE_STARS3_SPECIAL").IsCompleted());
 	}

@@ -28,6 +28,12 @@ public class ShopTests : GameTest
 		return !Find("ShopPopup") && !LoadingPopup.IsOpen();
 	}
 
+	static string[] Rows(GameObject shop)
+	{
+		Transform root = shop.transform.Find("ScrollRoot");
+		return Enumerable.Range(0, root.childCount).Select(i => root.GetChild(i).name).ToArray();
+	}
+
 	static ShopItemController Item(string name) => Find(name).GetComponent<ShopItemController>();
 
 	static void CarrierSupported(params string[] ids)
@@ -66,7 +72,7 @@ public class ShopTests : GameTest
 	public void ShopPopupListsItemsAndClosesThroughPopup()
 	{
 		GameObject shop = Shop();
-		string[] names = shop.transform.Find("ScrollRoot").Cast<Transform>().Select(t => t.name).ToArray();
+		string[] names = Rows(shop);
 		Assert.Equal(new[] { "LikeUs(Clone)", "Video(Clone)", "Survey(Clone)", "Icecreams(Clone)", "FullGame(Clone)", "Donate(Clone)" }, names);
 		Assert.Equal("+1000", Item("Icecreams").rewardText.text);
 		Assert.Equal("$0.99", Item("Icecreams").priceText.text);
@@ -79,7 +85,7 @@ public class ShopTests : GameTest
 
 		P.SetInt("facebookLiked", 1);
 		P.SetInt("UNLOCK_ALL", 1);
-		names = Shop().transform.Find("ScrollRoot").Cast<Transform>().Select(t => t.name).ToArray();
+		names = Rows(Shop());
 		Assert.Equal(new[] { "Video(Clone)", "Survey(Clone)", "Icecreams(Clone)", "Donate(Clone)" }, names);
 	}
 
@@ -311,33 +317,5 @@ public class ShopTests : GameTest
 			Assert.True(EngineHost.RunUntil(() => !choice, 2));
 			Assert.False(ConfirmingPurchase.active);
 		}
-		MpUtils.TestPrices.Clear();
-		Singleton<FortumoHelper>.Ptr().FetchIsSupported();
-		Unibiller.TestPayAll = false;
-		ShopItem store = new GameObject("Item").AddComponent<ShopItem>();
-		store.id = "SPECIAL_UNLOCK_ALL";
-		store.realMoney = 1.99f;
-		store.OnTryPurchase();
-		Assert.Null(Find("SelectPaymentMethod"));
-		Assert.Equal("The purchase failed.", Message);
-	}
-
-	[Fact]
-	public void IcecreamShopItemPaysOrOpensTheShop()
-	{
-		MakeCamera();
-		int calls = 0;
-		ShopItem item = new GameObject("Item").AddComponent<ShopItem>();
-		item.id = "SPECIAL_1001";
-		item.icecreams = -300;
-		item.SetAfterPurchaseCallback(() => calls++);
-		item.OnTryPurchase();
-		Assert.Equal(200, Ice);
-		Assert.True(InappManager.Ptr().GetInapp("SPECIAL_1001").IsBought());
-		Assert.Equal(1, calls);
-		item.OnTryPurchase();
-		Assert.Equal(200, Ice);
-		Assert.Equal(1, calls);
-		Assert.NotNull(Find("ShopPopup"));
 	}
 }

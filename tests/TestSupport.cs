@@ -41,7 +41,6 @@ public abstract class GameTest : IDisposable
 		UnityEngine.Advertisements.Advertisement.TestInitialized = false;
 		UnityEngine.Advertisements.Advertisement.TestResult = UnityEngine.Advertisements.ShowResult.Finished;
 		Everyplay.TestSupported = false;
-		Everyplay.IsRecording = false;
 		GooglePlayGames.PlayGamesPlatform.TestDecline = false;
 		GA.Events.Clear();
 		ServerDown();

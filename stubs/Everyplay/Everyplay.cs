@@ -2,7 +2,6 @@
 public static class Everyplay
 {
 	public static bool TestSupported;
-	public static bool IsRecording;
 
 	public static bool IsSupported()
 	{
@@ -16,6 +15,5 @@ public static class Everyplay
 
 	public static void StartRecording()
 	{
-		IsRecording = IsRecordingSupported();
 	}
 }

@@ -1,10 +1,14 @@
-// Stand-in for the Fortumo carrier-billing plug-in: no operator here, so unsupported, no prices, every payment Failed. Test switches: MpUtils.TestPrices (serviceId -> "1.99 EUR": the operator supports that service at that price), MpUtils.TestBilled (payments to a supported service are Billed), MpUtils.TestPaymentCode (non-null: the payment code every payment gets), MpUtils.TestHistory (what QueryPurchaseHistory returns).
+// Stand-in for the Fortumo carrier-billing plug-in: no operator here, so unsupported, no prices, every
+// payment Failed. Test switches: MpUtils.TestPrices (serviceId -> "1.99 EUR": the operator supports that
+// service at that price), MpUtils.TestBilled (payments to a supported service are Billed),
+// MpUtils.TestPaymentCode (non-null: the payment code every payment gets), MpUtils.TestHistory (what
+// QueryPurchaseHistory returns).
 using System;
 using System.Collections.Generic;
 
 namespace mp
 {
-	public enum MessageStatus { Billed, Failed, Pending }
+	public enum MessageStatus { Billed, Failed }
 
 	public class PaymentRequest
 	{

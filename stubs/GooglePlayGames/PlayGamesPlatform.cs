@@ -1,4 +1,6 @@
-// Stand-in for the Google Play Games plug-in: a local player signs in, scores are kept in Instance.Scores, saved games in SavedGame.cs. Test switch: PlayGamesPlatform.TestDecline (the player declines sign-in / is signed out).
+// Stand-in for the Google Play Games plug-in: a local player signs in, scores are kept in Instance.Scores,
+// saved games in SavedGame.cs. Test switch: PlayGamesPlatform.TestDecline (the player declines sign-in /
+// is signed out).
 using System;
 using System.Collections.Generic;
 using GooglePlayGames.BasicApi;

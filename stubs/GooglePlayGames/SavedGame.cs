@@ -6,7 +6,7 @@ using UnityEngine.SocialPlatforms;
 
 namespace GooglePlayGames.BasicApi.SavedGame
 {
-	public enum SavedGameRequestStatus { Success, TimeoutError, AuthenticationError, BadInputError, InternalError }
+	public enum SavedGameRequestStatus { Success, AuthenticationError, BadInputError, InternalError }
 
 	public enum DataSource { ReadCacheOrNetwork }
 

@@ -1,4 +1,6 @@
-// Stand-in for the Pollfish survey plug-in: init finds a survey that is received, opened, completed and closed. Test switch: Pollfish.TestSurvey (Completed default; Closed: closed unfinished; Open: stays open until HidePollfish; NotAvailable; NotEligible).
+// Stand-in for the Pollfish survey plug-in: init finds a survey that is received, opened, completed and
+// closed. Test switch: Pollfish.TestSurvey (Completed default; Closed: closed unfinished; Open: stays open
+// until HidePollfish; NotAvailable; NotEligible).
 using System;
 
 public static class Pollfish

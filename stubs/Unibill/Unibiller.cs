@@ -1,4 +1,7 @@
-// Stand-in for the Unibill store-billing plug-in: products from Unibill/products.json beside it (or Initialise's file); the store answers unpaid. Test switches: Unibiller.TestPayAll (purchases are paid), Unibiller.TestReceipt (non-null: the receipt every paid purchase gets, for duplicates), Unibiller.TestOwned (id -> receipt of what the account owns, reported by restoreTransactions on the next frame; a paid non-consumable joins it).
+// Stand-in for the Unibill store-billing plug-in: products from Unibill/products.json beside it; the store
+// answers unpaid. Test switches: Unibiller.TestPayAll (purchases are paid), Unibiller.TestReceipt (non-null:
+// the receipt every paid purchase gets, for duplicates), Unibiller.TestOwned (id -> receipt of what the
+// account owns, reported by restoreTransactions on the next frame; a paid non-consumable joins it).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,7 +27,7 @@ public static class Unibiller
 
 	public static void Initialise(string productsFile)
 	{
-		string path = productsFile ?? Path.Combine(AppContext.BaseDirectory, "Unibill", "products.json");
+		string path = Path.Combine(AppContext.BaseDirectory, "Unibill", "products.json");
 		mItems.Clear();
 		Initialised = File.Exists(path);
 		if (Initialised)

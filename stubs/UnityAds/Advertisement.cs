@@ -1,4 +1,6 @@
-// Stand-in for the Unity Ads plug-in: no ad network here, so unsupported, not initialised, and Show reports Failed. Test switches: Advertisement.TestSupported, Advertisement.TestInitialized (with TestSupported: an ad is ready), Advertisement.TestResult (how a shown ad ends, default Finished).
+// Stand-in for the Unity Ads plug-in: no ad network here, so unsupported, not initialised, and Show reports
+// Failed. Test switches: Advertisement.TestSupported, Advertisement.TestInitialized (with TestSupported: an
+// ad is ready), Advertisement.TestResult (how a shown ad ends, default Finished).
 using System;
 
 namespace UnityEngine.Advertisements

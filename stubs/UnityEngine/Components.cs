@@ -8,7 +8,6 @@ namespace UnityEngine
 	{
 		public bool orthographic;
 		public float orthographicSize = 5f;
-		public float fieldOfView = 60f;
 
 		public float aspect => (float)Screen.width / Screen.height;
 
@@ -17,7 +16,7 @@ namespace UnityEngine
 
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{
-			float h = orthographic ? orthographicSize : position.z * MathF.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+			float h = orthographicSize;
 			var local = new Vector3((position.x / Screen.width * 2f - 1f) * h * aspect, (position.y / Screen.height * 2f - 1f) * h, position.z);
 			return transform.position + transform.rotation * local;
 		}
@@ -66,18 +65,10 @@ namespace UnityEngine
 		public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
 	}
 
+	// No animation runs here: Play is accepted and nothing moves.
 	public class Animator : Behaviour
 	{
-		string state;
-
-		public void Play(string stateName) => state = stateName;
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { name = state };
-	}
-
-	public struct AnimatorStateInfo
-	{
-		internal string name;
-		public bool IsName(string name) => this.name == name;
+		public void Play(string stateName) { }
 	}
 
 	public class AudioListener : Behaviour { }

@@ -20,24 +20,6 @@ namespace UnityEngine
 		}
 		public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
-		public Vector3 eulerAngles
-		{
-			get
-			{
-				float sx = Math.Clamp(2 * (w * x - y * z), -1f, 1f);
-				float ex = MathF.Asin(sx), ey, ez = 0;
-				if (MathF.Abs(sx) < 0.9999f)
-				{
-					ey = MathF.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y));
-					ez = MathF.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z));
-				}
-				else ey = MathF.Atan2(-2 * (x * z - w * y), 1 - 2 * (y * y + z * z));
-				return new Vector3(Deg(ex), Deg(ey), Deg(ez));
-			}
-			set { this = Euler(value); }
-		}
-		static float Deg(float rad) { float d = rad * Mathf.Rad2Deg % 360f; return d < 0 ? d + 360f : d; }
-
 		public static Quaternion Inverse(Quaternion q)
 		{
 			float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;

@@ -65,7 +65,12 @@ namespace UnityEngine
 		}
 	}
 
-	/// Builds an asset GameObject (no life cycle, not in the scene) from a prefab file; see spec.md for the format.
+	/// Builds an asset GameObject (no life cycle, not in the scene) from a prefab file. A prefab file is JSON, one
+	/// object: "name", "active", "position", "rotation" (Euler degrees) and "scale" as [x, y, z], "components"
+	/// (each with "type", the full type name, "enabled", and "fields": name -> value), "children" (objects of
+	/// the same form). A value is a number, string, bool, array ([x, y(, z)] for vectors, [r, g, b(, a)] for
+	/// colours, else items), an object of fields, {"ref": name} (an object of this prefab, or its component of
+	/// the field's type) or {"resource": path} (an asset from Resources).
 	static class Prefab
 	{
 		static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();

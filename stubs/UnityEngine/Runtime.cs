@@ -15,21 +15,19 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
-		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; private set; }
 
 		internal static void Advance(float dt)
 		{
 			frameCount++;
 			unscaledDeltaTime = dt;
-			deltaTime = dt * timeScale;
+			deltaTime = dt;
 			time += deltaTime;
 		}
 
 		internal static void Reset()
 		{
 			time = deltaTime = unscaledDeltaTime = 0f;
-			timeScale = 1f;
 			frameCount = 0;
 		}
 	}
@@ -37,26 +35,23 @@ namespace UnityEngine
 	public static class Input
 	{
 		internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
-		internal static bool held, wasHeld, down, up;
+		internal static bool held, wasHeld, down;
 
 		public static Vector3 mousePosition { get; internal set; }
 		public static bool GetKeyDown(KeyCode key) => keys.Contains(key);
-		public static bool GetKey(KeyCode key) => keys.Contains(key);
 		public static bool GetMouseButtonDown(int button) => button == 0 && down;
 		public static bool GetMouseButton(int button) => button == 0 && held;
-		public static bool GetMouseButtonUp(int button) => button == 0 && up;
 
 		internal static void NextFrame()
 		{
 			down = held && !wasHeld;
-			up = !held && wasHeld;
 			wasHeld = held;
 		}
 
 		internal static void Reset()
 		{
 			keys.Clear();
-			held = wasHeld = down = up = false;
+			held = wasHeld = down = false;
 			mousePosition = Vector3.zero;
 		}
 	}
@@ -86,7 +81,6 @@ namespace UnityEngine
 		}
 
 		public static void Log(object message) => Write(message?.ToString() ?? "Null", false);
-		public static void LogWarning(object message) => Write("Warning: " + message, false);
 		public static void LogError(object message) => Write("Error: " + message, true);
 		public static void LogException(Exception exception)
 		{
@@ -109,7 +103,6 @@ namespace UnityEngine
 			Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "UnityStandIn",
 				Assembly.GetEntryAssembly()?.GetName().Name ?? "Game")).FullName;
 		public static RuntimePlatform platform => EngineHost.Platform;
-		public static bool isEditor => platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.LinuxEditor;
 		public static bool isWebPlayer => platform == (RuntimePlatform)3 || platform == (RuntimePlatform)5;
 		public static SystemLanguage systemLanguage =>
 			Enum.TryParse(CultureInfo.CurrentUICulture.EnglishName.Split(' ')[0], out SystemLanguage l) ? l : SystemLanguage.Unknown;
@@ -138,7 +131,6 @@ namespace UnityEngine
 		class Store
 		{
 			public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
-			public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
 			public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
 		}
 
@@ -147,14 +139,9 @@ namespace UnityEngine
 		static Store S => store ??= System.IO.File.Exists(File) ? JsonSerializer.Deserialize<Store>(System.IO.File.ReadAllText(File)) : new Store();
 
 		public static int GetInt(string key, int defaultValue = 0) => S.ints.TryGetValue(key, out int v) ? v : defaultValue;
-		public static float GetFloat(string key, float defaultValue = 0f) => S.floats.TryGetValue(key, out float v) ? v : defaultValue;
 		public static string GetString(string key, string defaultValue = "") => S.strings.TryGetValue(key, out string v) ? v : defaultValue;
-		public static void SetInt(string key, int value) { DeleteKey(key); S.ints[key] = value; }
-		public static void SetFloat(string key, float value) { DeleteKey(key); S.floats[key] = value; }
-		public static void SetString(string key, string value) { DeleteKey(key); S.strings[key] = value; }
-		public static bool HasKey(string key) => S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key);
-		public static void DeleteKey(string key) { S.ints.Remove(key); S.floats.Remove(key); S.strings.Remove(key); }
-		public static void DeleteAll() => store = new Store();
+		public static void SetInt(string key, int value) { S.strings.Remove(key); S.ints[key] = value; }
+		public static void SetString(string key, string value) { S.ints.Remove(key); S.strings[key] = value; }
 		public static void Save() => System.IO.File.WriteAllText(File, JsonSerializer.Serialize(S));
 
 		internal static void Clear() => store = null;

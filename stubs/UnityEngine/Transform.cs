@@ -1,10 +1,9 @@
 // Stand-in for the Unity engine: Transform (the hierarchy; local and world position, rotation and scale).
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform mParent;
 		internal readonly List<Transform> children = new List<Transform>();
@@ -15,27 +14,23 @@ namespace UnityEngine
 		public Quaternion localRotation { get; set; } = Quaternion.identity;
 		public Vector3 localScale { get; set; } = Vector3.one;
 
-		public Transform parent { get => mParent; set => SetParent(value, true); }
+		public Transform parent { get => mParent; set => SetParent(value); }
 		public Transform root => mParent is null ? this : mParent.root;
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
-		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
-		public void SetParent(Transform p) => SetParent(p, true);
-		public void SetParent(Transform p, bool worldPositionStays)
+		// Keeps the world position, rotation and scale.
+		void SetParent(Transform p)
 		{
 			Vector3 pos = position, scale = lossyScale;
 			Quaternion rot = rotation;
 			mParent?.children.Remove(this);
 			mParent = p;
 			p?.children.Add(this);
-			if (worldPositionStays)
-			{
-				position = pos;
-				rotation = rot;
-				Vector3 ps = p is null ? Vector3.one : p.lossyScale;
-				localScale = new Vector3(scale.x / ps.x, scale.y / ps.y, scale.z / ps.z);
-			}
+			position = pos;
+			rotation = rot;
+			Vector3 ps = p is null ? Vector3.one : p.lossyScale;
+			localScale = new Vector3(scale.x / ps.x, scale.y / ps.y, scale.z / ps.z);
 			go.Refresh();
 		}
 
@@ -51,8 +46,6 @@ namespace UnityEngine
 			set => localRotation = mParent is null ? value : Quaternion.Inverse(mParent.rotation) * value;
 		}
 
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-		public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 		public Vector3 lossyScale => mParent is null ? localScale : Vector3.Scale(mParent.lossyScale, localScale);
 
 		public Vector3 TransformPoint(Vector3 p)

@@ -17,8 +17,8 @@ namespace UnityEngine
 		float mProgress;
 		byte[] mBytes = new byte[0];
 		string mError;
+		readonly string url;
 
-		public string url { get; }
 		public bool isDone => mDone;
 		public float progress => mDone ? 1f : mProgress;
 		public string error => mDone ? mError : null;
@@ -79,7 +79,6 @@ namespace UnityEngine
 		readonly List<(string field, byte[] data, string fileName, string mimeType)> mFiles = new List<(string, byte[], string, string)>();
 
 		public void AddField(string fieldName, string value) => mFields.Add(new KeyValuePair<string, string>(fieldName, value));
-		public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
 
 		public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null) =>
 			mFiles.Add((fieldName, contents, fileName ?? "file.dat", mimeType ?? "application/octet-stream"));

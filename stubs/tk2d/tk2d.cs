@@ -1,4 +1,4 @@
-// Stand-in for the 2D Toolkit plug-in: sprite, sliced sprite and text mesh (shownText: the text as of the last Commit).
+// Stand-in for the 2D Toolkit plug-in: sprite, sliced sprite and text mesh (no drawing: Commit has nothing to do).
 using UnityEngine;
 
 public class tk2dSprite : MonoBehaviour
@@ -23,10 +23,8 @@ public class tk2dTextMesh : MonoBehaviour
 {
 	public string text = "";
 	public Color color = Color.white;
-	public string shownText = "";
 
 	public void Commit()
 	{
-		shownText = text;
 	}
 }
