@@ -552,6 +552,7 @@ public class CloudPlayerPrefs : MonoBehaviour
 	public void IncreaseSaveProgress ()
 	{
 		ChangeInt ("save_progress", 1);
+		current_progress = GetSaveProgress ();
 	}
 
 	public int GetSaveProgress ()

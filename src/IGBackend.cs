@@ -277,6 +277,7 @@ public class IGBackend : MonoBehaviour
                 else
                 {
                     Debug.LogError(www.error);
+                    onRequestComplete(null);
                 }
             });
         }
@@ -619,6 +620,10 @@ public class IGBackend : MonoBehaviour
                             }
                             onRequestComplete(list);
                         }
+                        else
+                        {
+                            onRequestComplete(list);
+                        }
                     }
                     catch (System.Exception exc)
                     {
@@ -627,6 +632,10 @@ public class IGBackend : MonoBehaviour
                         onRequestComplete(list);
                     }
                 }
+            }
+            else if (onRequestComplete != null)
+            {
+                onRequestComplete(new List<HighScoreValue>());
             }
         });
     }

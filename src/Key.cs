@@ -67,7 +67,7 @@ public class Key : Collectable {
 		else
 		{
 			// While idle it bobs 0.133 units around its start position.
-			transform.position = new Vector3(originalPosition.x, originalPosition.y+Mathf.Sin(mEffect * 3f) * 0.133f, originalPosition.z);
+			transform.localPosition = new Vector3(originalPosition.x, originalPosition.y+Mathf.Sin(mEffect * 3f) * 0.133f, originalPosition.z);
 		}
 	}
 

@@ -258,21 +258,25 @@ public class PortalMenuItem : MonoBehaviour
 
 			yield return www;
 			
-			// save level
-			string dir = System.IO.Path.GetDirectoryName(path);
-			if (!Directory.Exists(dir))
+			// A failed download writes nothing, so the stored level and version stay as they were.
+			if (string.IsNullOrEmpty(www.error))
 			{
-				Directory.CreateDirectory(dir);
-			}
+				// save level
+				string dir = System.IO.Path.GetDirectoryName(path);
+				if (!Directory.Exists(dir))
+				{
+					Directory.CreateDirectory(dir);
+				}
 
-			FileStream file = new FileStream(path + ".compressed", FileMode.Create);
-			file.Write(www.bytes, 0, www.bytes.Length);
-			file.Close();
-		
-	        // The version is stored only after the file is written, so an interrupted download is
-	        // retried next time.
-	        CloudPlayerPrefs.Ptr().SetInt(levelName + "version", version);
-	        CloudPlayerPrefs.Ptr().Save(false);
+				FileStream file = new FileStream(path + ".compressed", FileMode.Create);
+				file.Write(www.bytes, 0, www.bytes.Length);
+				file.Close();
+
+				// The version is stored only after the file is written, so an interrupted download is
+				// retried next time.
+				CloudPlayerPrefs.Ptr().SetInt(levelName + "version", version);
+				CloudPlayerPrefs.Ptr().Save(false);
+			}
 		}
         
         // When no download happened www is null, and this simply waits one frame.

@@ -87,7 +87,7 @@ public class Powerup : Collectable
         }
         else
         {
-            this.transform.position = new Vector3(originalPosition.x, originalPosition.y + Mathf.Sin(mEffect * 3f) * 0.133f, originalPosition.z);
+            this.transform.localPosition = new Vector3(originalPosition.x, originalPosition.y + Mathf.Sin(mEffect * 3f) * 0.133f, originalPosition.z);
         }
 
         // Every update that ran counts against the per-frame sprite budget shared with other

@@ -65,8 +65,8 @@ public class BackendTests : GameTest
 		Assert.True(Logged("Tried to load older save (progress)"));
 	}
 
-	[Fact] // Job 5: posted scores come back ranked, by the country asked for; no post before login; the native score
-	// fails quietly before sign-in and reaches Play Games after it.
+	[Fact] // Job 5: posted scores come back ranked, by the country asked for, none when the server is down; no post before
+	// login; the native score fails quietly before sign-in and reaches Play Games after it.
 	public void HighscoresRankPostedScores()
 	{
 		IGBackend b = IGBackend.Ptr();
@@ -88,6 +88,11 @@ public class BackendTests : GameTest
 		b.HighscoresList(51, 0, 10, 999, IGBackend.HighscoreType.TODAY, l => other = l);
 		Assert.True(EngineHost.RunUntil(() => other != null));
 		Assert.Empty(other);
+		ServerDown();
+		List<IGBackend.HighScoreValue> none = null;
+		b.HighscoresList(51, 0, 10, 0, IGBackend.HighscoreType.TODAY, l => none = l);
+		Assert.True(EngineHost.RunUntil(() => none != null));
+		Assert.Empty(none);
 		bool? ok = null;
 		b.PostScoreNative(1, "board", r => ok = r);
 		Assert.False(ok);

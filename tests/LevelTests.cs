@@ -62,9 +62,9 @@ public class LevelTests : GameTest
 		return saw;
 	}
 
-	static Key MakeKey(Level level, float x)
+	static Key MakeKey(Component parent, float x)
 	{
-		Key key = Child<Key>(level, x, 1.5f);
+		Key key = Child<Key>(parent, x, 1.5f);
 		(key.glow, key.key) = (Part(key, "glow").transform, Part(key, "art").AddComponent<tk2dSprite>().transform);
 		return key;
 	}
@@ -238,6 +238,20 @@ public class LevelTests : GameTest
 		Assert.True((p2.y - p1.y) / 20 < (p1.y - p0.y) / 30);
 		EngineHost.RunFrames(15);
 		Assert.True(rem == null);
+	}
+
+	/// Job 24: a key and a power-up under a moved parent bob around where they were placed.
+	[Fact]
+	public void CollectablesBobWherePlaced()
+	{
+		Transform row = Part(null, "Row", 50, 20).transform;
+		Key key = MakeKey(row, 56);
+		Powerup pow = Child<Powerup>(row, 59, 1.5f);
+		(pow.glow, pow.powup) = (Part(pow, "glow").transform, Part(pow, "art").transform);
+		EngineHost.RunFrames(10);
+		Assert.True(key.transform.position.x == 56 && pow.transform.position.x == 59);
+		Assert.InRange(key.transform.position.y, 1.3f, 1.7f);
+		Assert.InRange(pow.transform.position.y, 1.3f, 1.7f);
 	}
 
 	/// Job 24 rules: FIRST_KEY_SPECIAL only above level 700; a key already taken shows faded.

@@ -261,19 +261,24 @@ public class PortalTests : GameTest
 		string file = PortalMenuItem.GetLevelPath(1000) + ".compressed";
 		Directory.CreateDirectory(Path.GetDirectoryName(file));
 		File.WriteAllText(file, "stored");
-		void Play(int stored)
+		void Play(int stored, Action before = null)
 		{
 			P.SetInt("special1000version", stored);
 			PortalMenu m = Loaded();
 			Assert.False(m.shop_item);
+			before?.Invoke();
 			Rows(m)[0].LoadLevel();
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "special"));
 			NewScene();
 		}
 		Play(1);
 		Assert.Equal("stored", File.ReadAllText(file));
+		string level = data + "/levels/special1000.txt";
+		Play(0, () => File.Move(level, level + ".gone"));
+		File.Move(level + ".gone", level);
+		Assert.Equal(("stored", 0), (File.ReadAllText(file), P.GetInt("special1000version", 0)));
 		Play(0);
-		Assert.Equal(File.ReadAllBytes(data + "/levels/special1000.txt"), File.ReadAllBytes(file));
+		Assert.Equal(File.ReadAllBytes(level), File.ReadAllBytes(file));
 		Assert.Equal(1, P.GetInt("special1000version", 0));
 	}
 }

@@ -60,7 +60,8 @@ public class StoreTests : GameTest
 		Assert.False(CloudPlayerPrefs.Ptr().HasKey("GODMODE_COST"));
 	}
 
-	[Fact] // Lower progress, or the same progress and an older timestamp, is refused by the personal store; the shared store takes it.
+	[Fact] // Lower progress than loaded or since advanced, or the same progress and an older timestamp, is refused by the
+	// personal store; the shared store takes it.
 	public void OlderSaveRefusedButSharedTakesIt()
 	{
 		byte[] raw = CLZF2.Decompress(SaveAs(2, 3));
@@ -73,6 +74,12 @@ public class StoreTests : GameTest
 			Assert.Equal(2, p.GetInt("x", 0));
 		}
 		Assert.True(Logged("older save (progress)") && Logged("older save (timestamp)"));
+		p.IncreaseSaveProgress();
+		p.IncreaseSaveProgress();
+		System.BitConverter.GetBytes(3).CopyTo(raw, 16);
+		File.WriteAllBytes(Personal, CLZF2.Compress(raw));
+		p.LoadLocal();
+		Assert.Equal(2, p.GetInt("x", 0));
 		File.WriteAllBytes(Shared, newer);
 		CloudPlayerPrefs s = CloudPlayerPrefs.SharedPtr();
 		Assert.Equal(2, s.GetInt("x", 0));
