@@ -45,19 +45,19 @@ public class InternetConnectionChecker : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// The wait spins inside one call, not across frames, so the main thread is held until the
-	/// request completes.
+	/// The wait runs across frames, so the main thread goes on while the request runs.
 	/// </summary>
 	IEnumerator WebRequest(object[] p)
 	{
 		WWW www = new WWW( (string)p[0] );
 		while( !www.isDone )
 		{
+			yield return null;
 		}
 		
 		((Action<WWW>)p[1])( www );
 		
-		return null;
+		yield break;
 	}
 	#endregion
 }

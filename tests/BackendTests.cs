@@ -138,12 +138,14 @@ public class BackendTests : GameTest
 		Assert.False(down.Value || login.Value || IGBackend.IsLoggingIn || IGBackend.IsLoggedIn);
 	}
 
-	[Fact] // Job 7: InternetConnectionChecker finds no internet on this offline machine and answers at once.
+	[Fact] // Job 7: InternetConnectionChecker finds no internet on this offline machine, waiting across frames.
 	public void CheckerReportsOffline()
 	{
 		InternetConnectionChecker c = new GameObject("Checker").AddComponent<InternetConnectionChecker>();
 		bool? online = null;
 		c.TestConnection(r => online = r);
+		Assert.Null(online);
+		Assert.True(EngineHost.RunUntil(() => online != null));
 		Assert.False(online);
 		Assert.False(c.HasInternet);
 	}
