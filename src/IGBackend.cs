@@ -618,12 +618,8 @@ public class IGBackend : MonoBehaviour
                                 val.rank = Int32.Parse(score["rank"].ToString());
                                 list.Add(val);
                             }
-                            onRequestComplete(list);
                         }
-                        else
-                        {
-                            onRequestComplete(list);
-                        }
+                        onRequestComplete(list);
                     }
                     catch (System.Exception exc)
                     {

@@ -56,8 +56,6 @@ public class InternetConnectionChecker : MonoBehaviour
 		}
 		
 		((Action<WWW>)p[1])( www );
-		
-		yield break;
 	}
 	#endregion
 }
