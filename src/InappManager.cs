@@ -85,8 +85,8 @@ public class InappManager
 			// any case, keeps it cosmetic once the param is present.
 			bool isCosmetic = true;
 			
-			var x = inapp.GetNodeList("param");
-			foreach( XMLNode param in x )
+			var paramNodes = inapp.GetNodeList("param");
+			foreach( XMLNode param in paramNodes )
 			{
 				if( param.GetValue("@name") == "id" ) 
 				{

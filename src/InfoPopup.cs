@@ -29,8 +29,8 @@ public class InfoPopup : MonoBehaviour {
 		Vector3 pos2 = pos;
 		pos2.y = 10;
 		
-		ActionMoveTo mt1 = new ActionMoveTo( gameObject, pos, 1f );
-		EaseElasticOutAction ee = new EaseElasticOutAction( mt1, 0.5f );
+		ActionMoveTo moveIn = new ActionMoveTo( gameObject, pos, 1f );
+		EaseElasticOutAction ee = new EaseElasticOutAction( moveIn, 0.5f );
 		
 		// Values at or below 0.05 s are treated as no delay and are not reset.
 		if (delay > 0.05f) {
@@ -79,11 +79,11 @@ public class InfoPopup : MonoBehaviour {
 		Vector3 panelTransitionTarget = pos;
 		panelTransitionTarget.y += 10;
 		
-		ActionSequence as1 = new ActionSequence();
-		as1.AddAction(new EaseSineInAction(new ActionMoveTo( gameObject, panelTransitionTarget, 0.3f ) ));
-		as1.AddAction(new ActionRemoveSelf( gameObject ));
+		ActionSequence slideOut = new ActionSequence();
+		slideOut.AddAction(new EaseSineInAction(new ActionMoveTo( gameObject, panelTransitionTarget, 0.3f ) ));
+		slideOut.AddAction(new ActionRemoveSelf( gameObject ));
 		
-		m_actions.Add(as1);
+		m_actions.Add(slideOut);
 
 		// Runs at once, not after the 0.3 s slide; closeTarget must be set or this throws.
 		closeTarget.SendMessage(closeFunction);

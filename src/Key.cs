@@ -25,8 +25,8 @@ public class Key : Collectable {
 			mLife = 1.2f;
 			originalPosition = transform.localPosition;
 			collectTo = originalPosition + new Vector3(0,2.5f,0);
-			ActionMoveTo am1 = new ActionMoveTo( this.gameObject, collectTo, 1.2f );
-			action = new EaseSineOutAction( am1 );
+			ActionMoveTo moveUp = new ActionMoveTo( this.gameObject, collectTo, 1.2f );
+			action = new EaseSineOutAction( moveUp );
 			
 			// A key already taken in this level is drawn half transparent.
 			if( LevelManager.IsKeyCollected(LevelManager.currentLevel) )
@@ -61,8 +61,8 @@ public class Key : Collectable {
 			}
 			transform.localPosition = Vector3.Lerp( transform.localPosition, collectTo, DeltaTime.time*5 );
 
-			float s2 = Mathf.Sin( (mLife/1.2f) * 3.1415927f*0.5f );
-			transform.localScale = new Vector3(s2,s2,s2);
+			float collectScale = Mathf.Sin( (mLife/1.2f) * 3.1415927f*0.5f );
+			transform.localScale = new Vector3(collectScale,collectScale,collectScale);
 		}
 		else
 		{

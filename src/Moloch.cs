@@ -94,11 +94,11 @@ public class Moloch : BaseEnemy {
 		UpdateFlip();
 		molochAnimator.Play("turn");
 
-		Vector3 scal = molochAnimator.gameObject.transform.localScale;
+		Vector3 scale = molochAnimator.gameObject.transform.localScale;
 		// The negative scale mirrors the sprite while the turn animation plays; UpdateFlip sets
 		// the normal facing when walking resumes.
-		scal.x = mDirection * -1.5f;
-		molochAnimator.gameObject.transform.localScale = scal;
+		scale.x = mDirection * -1.5f;
+		molochAnimator.gameObject.transform.localScale = scale;
 	}
 	
 	override public Rect GetRect() {
@@ -108,9 +108,9 @@ public class Moloch : BaseEnemy {
 	}
 
 	void UpdateFlip() {
-		Vector3 scal = molochAnimator.gameObject.transform.localScale;
-		scal.x = mDirection * 1.5f;
-		molochAnimator.gameObject.transform.localScale = scal;
+		Vector3 scale = molochAnimator.gameObject.transform.localScale;
+		scale.x = mDirection * 1.5f;
+		molochAnimator.gameObject.transform.localScale = scale;
 		
 	}
 

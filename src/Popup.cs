@@ -56,10 +56,10 @@ public class Popup : MonoBehaviour
 		Vector3 target = transform.localPosition;
 		target.y += 10;
 
-		ActionSequence as1 = new ActionSequence();
-		as1.AddAction(new EaseSineInAction(new ActionMoveTo(gameObject, target, 0.3f)));
-		as1.AddAction(new ActionRemoveSelf(gameObject));
-		m_actions.Add(as1);
+		ActionSequence slideOut = new ActionSequence();
+		slideOut.AddAction(new EaseSineInAction(new ActionMoveTo(gameObject, target, 0.3f)));
+		slideOut.AddAction(new ActionRemoveSelf(gameObject));
+		m_actions.Add(slideOut);
 
 		gameObject.SendMessage("OnClose", SendMessageOptions.DontRequireReceiver);
 	}

@@ -37,35 +37,35 @@ public class PurchasePopup : MonoBehaviour
         // The like offer appears only until the like is recorded.
         if(CloudPlayerPrefs.Ptr().GetInt("facebookLiked",0)==0)
         {
-            GameObject g1 = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/LikeUs")) as GameObject;
-            g1.transform.parent = scrollRoot;
+            GameObject likeUsItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/LikeUs")) as GameObject;
+            likeUsItem.transform.parent = scrollRoot;
             // All items share one position, so the scroll root is expected to lay them out.
-            g1.transform.localPosition = new Vector3(0, 0, -2.0f);
+            likeUsItem.transform.localPosition = new Vector3(0, 0, -2.0f);
         }
 
-        GameObject g = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Video")) as GameObject;
-        g.transform.parent = scrollRoot;
-        g.transform.localPosition = new Vector3(0, 0, -2.0f);
+        GameObject videoItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Video")) as GameObject;
+        videoItem.transform.parent = scrollRoot;
+        videoItem.transform.localPosition = new Vector3(0, 0, -2.0f);
 
-        GameObject g2 = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Survey")) as GameObject;
-        g2.transform.parent = scrollRoot;
-        g2.transform.localPosition = new Vector3(0, 0, -2.0f);
+        GameObject surveyItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Survey")) as GameObject;
+        surveyItem.transform.parent = scrollRoot;
+        surveyItem.transform.localPosition = new Vector3(0, 0, -2.0f);
 
-        GameObject l1 = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Icecreams")) as GameObject;
-        l1.transform.parent = scrollRoot;
-        l1.transform.localPosition = new Vector3(0, 0, -2.0f);
+        GameObject icecreamsItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Icecreams")) as GameObject;
+        icecreamsItem.transform.parent = scrollRoot;
+        icecreamsItem.transform.localPosition = new Vector3(0, 0, -2.0f);
 
         // The full-game offer is hidden once the full game is owned.
         if (!LevelManager.IsFullGame())
         {
-            GameObject g3 = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/FullGame")) as GameObject;
-            g3.transform.parent = scrollRoot;
-            g3.transform.localPosition = new Vector3(0, 0, -2.0f);
+            GameObject fullGameItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/FullGame")) as GameObject;
+            fullGameItem.transform.parent = scrollRoot;
+            fullGameItem.transform.localPosition = new Vector3(0, 0, -2.0f);
         }
 
-        GameObject g7 = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Donate")) as GameObject;
-        g7.transform.parent = scrollRoot;
-        g7.transform.localPosition = new Vector3(0, 0, -2.0f);
+        GameObject donateItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Donate")) as GameObject;
+        donateItem.transform.parent = scrollRoot;
+        donateItem.transform.localPosition = new Vector3(0, 0, -2.0f);
     }
 
     public void RestorePurchases()

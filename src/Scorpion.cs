@@ -85,11 +85,11 @@ public class Scorpion : BaseEnemy {
 		UpdateFlip();
 		scorpionAnimator.Play("turn");
 		
-		Vector3 scal = scorpionAnimator.gameObject.transform.localScale;
+		Vector3 scale = scorpionAnimator.gameObject.transform.localScale;
 		// Mirrors the scale during the turn animation; UpdateFlip restores the walking facing when
 		// the wait ends.
-		scal.x = mDirection * -1.5f;
-		scorpionAnimator.gameObject.transform.localScale = scal;
+		scale.x = mDirection * -1.5f;
+		scorpionAnimator.gameObject.transform.localScale = scale;
 	}
 	
 	override public Rect GetRect() {
@@ -99,9 +99,9 @@ public class Scorpion : BaseEnemy {
 	}
 
 	void UpdateFlip() {
-		Vector3 scal = scorpionAnimator.gameObject.transform.localScale;
-		scal.x = mDirection * 1.5f;
-		scorpionAnimator.gameObject.transform.localScale = scal;
+		Vector3 scale = scorpionAnimator.gameObject.transform.localScale;
+		scale.x = mDirection * 1.5f;
+		scorpionAnimator.gameObject.transform.localScale = scale;
 		
 	}
 

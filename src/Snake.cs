@@ -93,11 +93,11 @@ public class Snake : BaseEnemy
 		UpdateFlip();
 		snakeAnimator.Play("turn");
 
-		Vector3 scal = snakeAnimator.gameObject.transform.localScale;
+		Vector3 scale = snakeAnimator.gameObject.transform.localScale;
 		// Uses a negative scale for the turn clip; UpdateFlip rewrites the facing once walking
 		// resumes.
-		scal.x = mDirection * -1.5f;
-		snakeAnimator.gameObject.transform.localScale = scal;
+		scale.x = mDirection * -1.5f;
+		snakeAnimator.gameObject.transform.localScale = scale;
 	}
 	
 	override public Rect GetRect() 
@@ -109,9 +109,9 @@ public class Snake : BaseEnemy
 
 	void UpdateFlip() 
 	{
-		Vector3 scal = snakeAnimator.gameObject.transform.localScale;
-		scal.x = mDirection * 1.5f;
-		snakeAnimator.gameObject.transform.localScale = scal;
+		Vector3 scale = snakeAnimator.gameObject.transform.localScale;
+		scale.x = mDirection * 1.5f;
+		snakeAnimator.gameObject.transform.localScale = scale;
 		
 	}
 

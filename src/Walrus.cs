@@ -101,10 +101,10 @@ public class Walrus : BaseEnemy {
 		UpdateFlip();
 		walrusAnimator.Play("turn");
 
-		Vector3 scal = walrusAnimator.gameObject.transform.localScale;
+		Vector3 scale = walrusAnimator.gameObject.transform.localScale;
 		// The turn flip uses 1.6 to match this sprite's scale in UpdateFlip.
-		scal.x = mDirection * -1.6f;
-		walrusAnimator.gameObject.transform.localScale = scal;
+		scale.x = mDirection * -1.6f;
+		walrusAnimator.gameObject.transform.localScale = scale;
 	}
 	
 	override public Rect GetRect() {
@@ -115,9 +115,9 @@ public class Walrus : BaseEnemy {
 
 	void UpdateFlip() {
 		
-		Vector3 scal = walrusAnimator.gameObject.transform.localScale;
-		scal.x = mDirection * 1.6f;
-		walrusAnimator.gameObject.transform.localScale = scal;
+		Vector3 scale = walrusAnimator.gameObject.transform.localScale;
+		scale.x = mDirection * 1.6f;
+		walrusAnimator.gameObject.transform.localScale = scale;
 		
 	}
 
