@@ -7,7 +7,7 @@ using GooglePlayGames.BasicApi;
 
 public static class Initializer
 {
-	static bool logging = false;
+	static bool loggingIn = false;
 	static bool unibillInitializing = false;
 	
 	#region init all
@@ -19,7 +19,7 @@ public static class Initializer
 	{
 		InitUnibill(OnUnibillInit);
 		
-		if( !logging && PlayerPrefs.GetInt( "social_login", 1 ) == 1 )
+		if( !loggingIn && PlayerPrefs.GetInt( "social_login", 1 ) == 1 )
 		{
 			InitSocial(success =>
 			{
@@ -81,7 +81,7 @@ public static class Initializer
 
 	public static void InitSocial(System.Action<bool> callback)
 	{
-		if( logging )
+		if( loggingIn )
 		{
 			Debug.LogError( "already logging in..." );
 			return;
@@ -99,11 +99,11 @@ public static class Initializer
 
 		if (!Social.localUser.authenticated)
 		{
-			logging = true;
+			loggingIn = true;
 
 			Social.localUser.Authenticate(success =>
 			{
-				logging = false;
+				loggingIn = false;
 				// Remembers the result so a declined sign-in is not prompted again at every
 				// launch.
 				PlayerPrefs.SetInt( "social_login", success ? 1 : 0 );

@@ -176,14 +176,13 @@ public class Level : MonoBehaviour, LevelCollisionData
 		mData = new byte[w,h];
 		mForegroundData = new byte[w,h];
 		
-		// The loops mix up width and height; the cells are already zero, since new byte arrays
-		// start cleared.
-		for( int y=0;y<width;y++ )
+		// The cells are already zero, since new byte arrays start cleared.
+		for( int x=0;x<width;x++ )
 		{
-			for( int x=0;x<height;x++ )
+			for( int y=0;y<height;y++ )
 			{
-				mData[y,x] = 0;
-				mForegroundData[y,x] = 0;
+				mData[x,y] = 0;
+				mForegroundData[x,y] = 0;
 			}
 		}
 		

@@ -132,7 +132,7 @@ public class PortalMenu : MonoBehaviour
             collectedStars = 0;
 
             totalHeight = 0;
-            float w = 0;
+            float rowHeight = 0;
             foreach (XMLNode node in xmlDoc.GetNodeList("special_levels>0>level"))
             {
                 int number = 0;
@@ -161,12 +161,12 @@ public class PortalMenu : MonoBehaviour
                 Vector2 dimensions = go.GetComponent<tk2dSlicedSprite>().dimensions;
                 // Row pitch is the sprite height in world units plus 5% spacing. For example, a
                 // height of 120 gives 2 * 1.05 = 2.1.
-                w = ((dimensions.y / 60) * 1.05f);
+                rowHeight = ((dimensions.y / 60) * 1.05f);
 
 
                 go.transform.parent = scrollList.transform;
-                // Rows stack downward by child index. The third row sits at y = -2 * w.
-                go.transform.localPosition = -new Vector3(0, w) * (scrollList.transform.childCount - 1);
+                // Rows stack downward by child index. The third row sits at y = -2 * rowHeight.
+                go.transform.localPosition = -new Vector3(0, rowHeight) * (scrollList.transform.childCount - 1);
             }
 
             // The 45 and 15 thresholds are absolute star counts, checked on every load.
@@ -181,8 +181,8 @@ public class PortalMenu : MonoBehaviour
             }
 
 
-            // Uses w from the last row, so it assumes all rows have the same height.
-            totalHeight += w * scrollList.transform.childCount;
+            // Uses rowHeight from the last row, so it assumes all rows have the same height.
+            totalHeight += rowHeight * scrollList.transform.childCount;
 
             starLabel.text = collectedStars + "/" + maxStars;
             CloudPlayerPrefs.Ptr().SetInt("portal_stars_collected", collectedStars);

@@ -18,7 +18,7 @@ public abstract class GameTest : IDisposable
 	{
 		EngineHost.Reset();
 		foreach (var (type, name) in new[] { (typeof(IGBackend), "OnLogin"), (typeof(CloudPlayerPrefs), "OnCloudLoad"),
-			(typeof(CloudPlayerPrefs), "OnCloudSave"), (typeof(Initializer), "logging"), (typeof(Initializer), "unibillInitializing"),
+			(typeof(CloudPlayerPrefs), "OnCloudSave"), (typeof(Initializer), "loggingIn"), (typeof(Initializer), "unibillInitializing"),
 			(typeof(FortumoHelper), "OnPurchaseEvent"), (typeof(PollFishHelper), "OnSurveyComplete"), (typeof(InappManager), "ptr") })
 			SetStatic(type, name, null);
 		SetStatic(typeof(Initializer), "firstSocialInit", true);
