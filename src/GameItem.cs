@@ -47,7 +47,7 @@ public class GameItem : MonoBehaviour {
         // Purchases go through only when at most one popup is open.
         if (Popup.count <= 1) {
 			// A player with no saved balance starts at 500.
-			int playerIcecreams = CloudPlayerPrefs.Ptr().GetInt("icecreams", 500);
+			int playerIcecreams = CloudPlayerPrefs.Ptr().GetInt("icecreams", CloudPlayerPrefs.DefaultIcecreams);
 			if (playerIcecreams >= cost) {
 				// The balance is deducted and saved before the power-up is applied.
 				playerIcecreams -= cost;

@@ -399,7 +399,7 @@ public class IGBackend : MonoBehaviour
             //Special case for ice creams:
 			if (pair.Key == "icecreams")
             {
-                CloudPlayerPrefs.Ptr().ChangeInt(pair.Key, pair.Value, 500);
+                CloudPlayerPrefs.Ptr().ChangeInt(pair.Key, pair.Value, CloudPlayerPrefs.DefaultIcecreams);
             }
             else
             {

@@ -47,7 +47,7 @@ public class InappManager
 			}
 		}
 
-		return new Inapp( id, false, string.Empty );;
+		return new Inapp( id, false, string.Empty );
 	}
 
 	public void PurchaseAllCosmeticItems()

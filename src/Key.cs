@@ -42,7 +42,7 @@ public class Key : Collectable {
 		
 		glow.localRotation = UnityEngine.Quaternion.Euler( new Vector3( 0, 0, mEffect * 90 ));
 		// The glow turns 90 degrees per second and pulses between 0.75 and 1.25 scale every 2 s.
-		float s = 1 + Mathf.Sin( mEffect * 3.1415927f ) * 0.25f;
+		float s = 1 + Mathf.Sin( mEffect * Mathf.PI ) * 0.25f;
 		glow.localScale = new Vector3(s,s,s);
 		key.localRotation = UnityEngine.Quaternion.Euler( new Vector3( 0, yRotation, Mathf.Sin( mEffect * 2 ) * 20 ));
 		
@@ -61,7 +61,7 @@ public class Key : Collectable {
 			}
 			transform.localPosition = Vector3.Lerp( transform.localPosition, collectTo, DeltaTime.time*5 );
 
-			float collectScale = Mathf.Sin( (mLife/1.2f) * 3.1415927f*0.5f );
+			float collectScale = Mathf.Sin( (mLife/1.2f) * Mathf.PI*0.5f );
 			transform.localScale = new Vector3(collectScale,collectScale,collectScale);
 		}
 		else

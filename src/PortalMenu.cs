@@ -222,7 +222,7 @@ public class PortalMenu : MonoBehaviour
             {
                 // Truncated to whole percent before scaling, so the bar moves in 1% steps.
                 int p = (int)this.loadingProgress;
-                loadingProgressBar.progress = (float)(p / 100f);
+                loadingProgressBar.progress = p / 100f;
             }
             return;
         }

@@ -31,7 +31,7 @@ public class PurchasePopup : MonoBehaviour
 
         shared = this;
 
-        int icecreams = CloudPlayerPrefs.Ptr().GetInt("icecreams", 500);
+        int icecreams = CloudPlayerPrefs.Ptr().GetInt("icecreams", CloudPlayerPrefs.DefaultIcecreams);
         icecreamNote.SetActive(false);
 
         // The like offer appears only until the like is recorded.

@@ -54,7 +54,7 @@ public class ShopItem : MonoBehaviour
 			}
 			return;
 		}
-		int playerIcecreams = CloudPlayerPrefs.Ptr().GetInt("icecreams", 500);
+		int playerIcecreams = CloudPlayerPrefs.Ptr().GetInt("icecreams", CloudPlayerPrefs.DefaultIcecreams);
 		if (playerIcecreams + icecreams < 0)
 		{
 			Instantiate(Resources.Load<GameObject>("Prefabs/Popups/ShopPopup"), new Vector3(0, 0, -30f), Quaternion.identity);

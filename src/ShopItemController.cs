@@ -371,7 +371,7 @@ public class ShopItemController : MonoBehaviour
         else
         {
             int icecreamsToAdd = CloudPlayerPrefs.SharedPtr().GetInt(inapp_id + "_ICECREAMS", 100);
-            int currentIcecreams = CloudPlayerPrefs.Ptr().GetInt("icecreams", 500);
+            int currentIcecreams = CloudPlayerPrefs.Ptr().GetInt("icecreams", CloudPlayerPrefs.DefaultIcecreams);
             currentIcecreams += icecreamsToAdd;
             CloudPlayerPrefs.Ptr().SetInt("icecreams", currentIcecreams);
             Debug.Log("giving " + icecreamsToAdd + " icecreams");
