@@ -132,8 +132,6 @@ public class FortumoHelper : Singleton<FortumoHelper> {
 	private void HandlePayment(PaymentResponse response) {
 		if (response != null) {
 			
-            TimeSpan myTimeStamp = response.date - new DateTime(1970, 1, 1).ToLocalTime();
-			var timestamp = (myTimeStamp).TotalSeconds;
 			// The product name plus the payment code forms the key for detecting duplicates.
 			string transactionid = "FORTUMO_" + response.productName + "_" + response.paymentCode;
 			Debug.Log("status: " + response.billingStatus + ", trying to buy: " + transactionid);

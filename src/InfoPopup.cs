@@ -26,9 +26,6 @@ public class InfoPopup : MonoBehaviour {
 		Vector3 pos = Camera.main.transform.position;
 		pos.z = transform.position.z;
 		
-		Vector3 pos2 = pos;
-		pos2.y = 10;
-		
 		ActionMoveTo moveIn = new ActionMoveTo( gameObject, pos, 1f );
 		EaseElasticOutAction ee = new EaseElasticOutAction( moveIn, 0.5f );
 		

@@ -82,8 +82,6 @@ public class Level : MonoBehaviour, LevelCollisionData
 		float rx = ((position.x) / gridWidth) - myX;
 		float ry = ((position.y) / gridHeight) - myY;
 		
-		int count = 0;
-		
 		int checkFromX = 0;
 		int checkToX = 0;
 		int checkFromY = 0;
@@ -118,8 +116,6 @@ public class Level : MonoBehaviour, LevelCollisionData
 				if (i < 0 || j < 0 || i >= gridSizeX || j >= gridSizeY) continue;
 				
 				List<Rect> list = hazardGrid[i, j];
-				
-				count += list.Count;
 				
 				for (int k = 0; k < list.Count; ++k)
 				{

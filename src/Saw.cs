@@ -17,7 +17,6 @@ public class Saw : BaseEnemy
     void Start() 
 	{
 		mRect = new Rect(0, 0, 1f, 0.8f);
-		Vector3 orgPos = transform.position;
 
 		// Each axis snaps to the surface in a different direction and sets the rotation so the
 		// blade faces away from it.

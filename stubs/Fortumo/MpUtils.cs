@@ -21,7 +21,6 @@ namespace mp
 
 	public class PaymentResponse
 	{
-		public DateTime date;
 		public string productName;
 		public string paymentCode;
 		public MessageStatus billingStatus;
@@ -56,7 +55,6 @@ namespace mp
 			long id = ++mLastId;
 			mResponses[id] = new PaymentResponse
 			{
-				date = DateTime.Now,
 				productName = request.productName,
 				paymentCode = TestPaymentCode ?? Guid.NewGuid().ToString("N"),
 				billingStatus = TestBilled && IsSupportedOperator(request.serviceId, request.appSecret) ? MessageStatus.Billed : MessageStatus.Failed,
