@@ -551,7 +551,7 @@ public class IGBackend : MonoBehaviour
         Request(url, parameters, onRequestComplete);
     }
 
-    //Native Google papaly integration instead of backend scores
+    //Native Google Play Games integration instead of backend scores
     //Note that this silently fails if the connection is down, as the IGBackend has no knowledge of the Social stuff.
     public void PostScoreNative(int score, string leaderboard, System.Action<bool> callback = null)
     {

@@ -61,7 +61,7 @@ public class Portal : MonoBehaviour
 	{
 		WorldCameraController.shared.LoadAnimation();
 		
-		// Removes the cam before level change so we get the achievement correctlly next time a level completes
+		// Removes the cam before level change so we get the achievement correctly next time a level completes
 		AchievementManager.Ptr().cam = null;
 		
 		// The 0.3 second delay lets the transition start before the scene loads. Invoke finds

@@ -23,7 +23,7 @@ public class BackendTests : GameTest
 		lock (BackendServer.State) return read(BackendServer.State);
 	}
 
-	[Fact] // Job 2: login keeps the server's player id and country (also for the next start); the gift adds 100 to the 500 start, once.
+	[Fact] // Login keeps the server's player id and country (also for the next start); the gift adds 100 to the 500 start, once.
 	public void LoginStoresIdAndGivesGiftsOnce()
 	{
 		IGBackend b = LogIn("T1-login");
@@ -37,7 +37,7 @@ public class BackendTests : GameTest
 		Assert.Equal(id, IGBackend.Ptr().GetPlayerId());
 	}
 
-	[Fact] // Job 3: SaveToCloud logs in and loads first; LoadFromCloud takes a newer cloud save and refuses an older one.
+	[Fact] // SaveToCloud logs in and loads first; LoadFromCloud takes a newer cloud save and refuses an older one.
 	public void CloudSaveLogsInLoadsFirstNewerWins()
 	{
 		EngineHost.DeviceId = "T1-cloud";
@@ -65,7 +65,7 @@ public class BackendTests : GameTest
 		Assert.True(Logged("Tried to load older save (progress)"));
 	}
 
-	[Fact] // Job 5: posted scores come back ranked, by the country asked for, none when the server is down; no post before
+	[Fact] // Posted scores come back ranked, by the country asked for, none when the server is down; no post before
 	// login; the native score fails quietly before sign-in and reaches Play Games after it.
 	public void HighscoresRankPostedScores()
 	{
@@ -101,7 +101,7 @@ public class BackendTests : GameTest
 		Assert.Contains(("board", 1234L), PlayGamesPlatform.Instance.Scores);
 	}
 
-	[Fact] // Job 6: the ad that fits is found (none for a tiny slot), its image loads, and a click is counted and opens the target.
+	[Fact] // The ad that fits is found (none for a tiny slot), its image loads, and a click is counted and opens the target.
 	public void CrossPromoAdLoadsAndCountsClick()
 	{
 		IGBackend b = IGBackend.Ptr();
@@ -123,7 +123,7 @@ public class BackendTests : GameTest
 		Assert.Contains(ad.targetUrl, EngineHost.OpenedURLs);
 	}
 
-	[Fact] // Job 7: the connection check says yes from the server, no when it is down, where a login fails cleanly.
+	[Fact] // The connection check says yes from the server, no when it is down, where a login fails cleanly.
 	public void ConnectionCheckFollowsServer()
 	{
 		IGBackend b = IGBackend.Ptr();
@@ -138,7 +138,7 @@ public class BackendTests : GameTest
 		Assert.False(down.Value || login.Value || IGBackend.IsLoggingIn || IGBackend.IsLoggedIn);
 	}
 
-	[Fact] // Job 7: InternetConnectionChecker finds no internet on this offline machine, waiting across frames.
+	[Fact] // InternetConnectionChecker finds no internet on this offline machine, waiting across frames.
 	public void CheckerReportsOffline()
 	{
 		InternetConnectionChecker c = new GameObject("Checker").AddComponent<InternetConnectionChecker>();

@@ -69,7 +69,7 @@ public class LevelTests : GameTest
 		return key;
 	}
 
-	/// Job 22: the runner stomps a snake and bounces, lands, then dies in a hazard and starts over.
+	/// The runner stomps a snake and bounces, lands, then dies in a hazard and starts over.
 	[Fact]
 	public void PlayerStompsLandsAndDiesInHazard()
 	{
@@ -93,7 +93,7 @@ public class LevelTests : GameTest
 		Assert.True(snake.gameObject.activeSelf);
 	}
 
-	/// Job 22 rules: ground scan depth, hazards from the next cell near an edge, a second Level removes itself.
+	/// Rules: ground scan depth, hazards from the next cell near an edge, a second Level removes itself.
 	[Fact]
 	public void GroundAndHazardLookups()
 	{
@@ -113,7 +113,7 @@ public class LevelTests : GameTest
 		Assert.True(copy == null && Level.Ptr == level);
 	}
 
-	/// Job 22 rules: touching an enemy or stomping a saw costs a life unless invincible.
+	/// Rules: touching an enemy or stomping a saw costs a life unless invincible.
 	[Fact]
 	public void EnemyContactCostsALifeUnlessInvincible()
 	{
@@ -135,7 +135,7 @@ public class LevelTests : GameTest
 		Assert.Equal(1, player.lives);
 	}
 
-	/// Job 23: a walker turns at a wall, a ledge and a slope, waits its turn time, Kill, and the player's death resets it.
+	/// A walker turns at a wall, a ledge and a slope, waits its turn time, Kill, and the player's death resets it.
 	[Theory]
 	[InlineData(typeof(Snake), true)]
 	[InlineData(typeof(Scorpion), true)]
@@ -170,7 +170,7 @@ public class LevelTests : GameTest
 		Assert.All(w, e => Assert.True(e.gameObject.activeSelf && e.transform.position == e.originalPosition && Dir(e) == 1 && e.mState == EnemyState.IDLE));
 	}
 
-	/// Job 23: saws on floor, ceiling and walls snap, run their way, turn at the end or a block; Reset.
+	/// Saws on floor, ceiling and walls snap, run their way, turn at the end or a block; Reset.
 	[Fact]
 	public void SawsRunOnFloorCeilingAndWalls()
 	{
@@ -199,7 +199,7 @@ public class LevelTests : GameTest
 		Assert.All(s, (saw, i) => Assert.True(saw.transform.position == saw.originalPosition && saw.mDirection == dirs[i]));
 	}
 
-	/// Job 24: key and power-up taken, the key gone after its life, the gate drops the power-up as a fading PowerupRemove.
+	/// Key and power-up taken, the key gone after its life, the gate drops the power-up as a fading PowerupRemove.
 	[Fact]
 	public void KeyPowerupAndGate()
 	{
@@ -240,7 +240,7 @@ public class LevelTests : GameTest
 		Assert.True(rem == null);
 	}
 
-	/// Job 24: a key and a power-up under a moved parent bob around where they were placed.
+	/// A key and a power-up under a moved parent bob around where they were placed.
 	[Fact]
 	public void CollectablesBobWherePlaced()
 	{
@@ -254,7 +254,7 @@ public class LevelTests : GameTest
 		Assert.InRange(pow.transform.position.y, 1.3f, 1.7f);
 	}
 
-	/// Job 24 rules: FIRST_KEY_SPECIAL only above level 700; a key already taken shows faded.
+	/// Rules: FIRST_KEY_SPECIAL only above level 700; a key already taken shows faded.
 	[Fact]
 	public void SpecialLevelKeyAndTakenKey()
 	{
@@ -272,7 +272,7 @@ public class LevelTests : GameTest
 		Assert.True(Achieved("FIRST_KEY_SPECIAL"));
 	}
 
-	/// Job 24: LevelPowerups' messages: extra life, double jump, invincibility, x-ray foreground.
+	/// LevelPowerups' messages: extra life, double jump, invincibility, x-ray foreground.
 	[Fact]
 	public void LevelPowerupsMessages()
 	{
@@ -334,7 +334,7 @@ public class LevelTests : GameTest
 
 	static GameItem Item(ItemShop shop, string id) => shop.items.Single(i => i.name == id).GetComponent<GameItem>();
 
-	/// Job 18: level 4 greys XRAY, sells DOUBLEJUMP at the shared price, shows info; Escape backs out, then closes and restarts the run.
+	/// Level 4 greys XRAY, sells DOUBLEJUMP at the shared price, shows info; Escape backs out, then closes and restarts the run.
 	[Fact]
 	public void ItemShopBuysShowsInfoAndCloses()
 	{
@@ -364,7 +364,7 @@ public class LevelTests : GameTest
 		Assert.True(player.transform.position.x > 3);
 	}
 
-	/// Job 18 rules: full game costs 1; too few opens the shop popup, which blocks buying and Escape closes first; XRAY.
+	/// Rules: full game costs 1; too few opens the shop popup, which blocks buying and Escape closes first; XRAY.
 	[Fact]
 	public void GameItemShortfallOpenPopupAndXray()
 	{

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// World map portal, the portal menu and its rows (jobs 19-21).
+/// World map portal, the portal menu and its rows.
 public class PortalTests : GameTest
 {
 	static CloudPlayerPrefs P => CloudPlayerPrefs.Ptr();

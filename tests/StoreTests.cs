@@ -26,7 +26,7 @@ public class StoreTests : GameTest
 		return File.ReadAllBytes(Personal);
 	}
 
-	[Fact] // Job 1: every typed value survives Save and the LoadLocal of a new store.
+	[Fact] // Every typed value survives Save and the LoadLocal of a new store.
 	public void TypedValuesSurviveSaveAndNewStore()
 	{
 		CloudPlayerPrefs p = CloudPlayerPrefs.Ptr();
@@ -105,7 +105,7 @@ public class StoreTests : GameTest
 		Assert.Equal(4, p.GetInt("x", 0));
 	}
 
-	[Fact] // Job 4: start-up readies billing, signs in, turns the Google save on, loads nothing the first time (level 1 unlocked), then round-trips.
+	[Fact] // Start-up readies billing, signs in, turns the Google save on, loads nothing the first time (level 1 unlocked), then round-trips.
 	public void StartUpSignsInAndRoundTripsGoogleSave()
 	{
 		Initializer.InitAllIfNeeded();
