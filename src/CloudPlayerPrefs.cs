@@ -66,7 +66,7 @@ public class CloudPlayerPrefs : MonoBehaviour
 			Debug.LogError("Assets/Resources/IGBackend/CloudPlayerPrefs.prefab could not be located.");
 			return null;
 		}
-		var back = (GameObject)Instantiate(backPrefab);
+		var back = Instantiate(backPrefab);
 		var backComponent = back.GetComponent<CloudPlayerPrefs>();
 		if (backComponent == null) {
 			Debug.LogError("CloudPlayerPrefs Component not found in Assets/Resources/IGBackend/CloudPlayerPrefs.prefab");

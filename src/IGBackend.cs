@@ -75,7 +75,7 @@ public class IGBackend : MonoBehaviour
 
             //instantiate as GameObject ((it's fine that this is called by many)
             // and fetch the component I can forget this nasty thing
-            GameObject new_ptr = (GameObject)GameObject.Instantiate(backend);
+            GameObject new_ptr = GameObject.Instantiate(backend);
             ptr = new_ptr.GetComponent<IGBackend>();
             if (ptr == null)
             {

@@ -154,7 +154,7 @@ public class PortalMenu : MonoBehaviour
 
                 string particles = node.GetValue("@particles");
 
-                GameObject go = Instantiate(levelPrefab) as GameObject;
+                GameObject go = Instantiate(levelPrefab);
                 PortalMenuItem item = go.GetComponent<PortalMenuItem>();
 
                 item.Set(number, difficulty, price, particles, rating, version);

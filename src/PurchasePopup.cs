@@ -37,33 +37,33 @@ public class PurchasePopup : MonoBehaviour
         // The like offer appears only until the like is recorded.
         if(CloudPlayerPrefs.Ptr().GetInt("facebookLiked",0)==0)
         {
-            GameObject likeUsItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/LikeUs")) as GameObject;
+            GameObject likeUsItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/LikeUs"));
             likeUsItem.transform.parent = scrollRoot;
             // All items share one position, so the scroll root is expected to lay them out.
             likeUsItem.transform.localPosition = new Vector3(0, 0, -2.0f);
         }
 
-        GameObject videoItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Video")) as GameObject;
+        GameObject videoItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Video"));
         videoItem.transform.parent = scrollRoot;
         videoItem.transform.localPosition = new Vector3(0, 0, -2.0f);
 
-        GameObject surveyItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Survey")) as GameObject;
+        GameObject surveyItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Survey"));
         surveyItem.transform.parent = scrollRoot;
         surveyItem.transform.localPosition = new Vector3(0, 0, -2.0f);
 
-        GameObject icecreamsItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Icecreams")) as GameObject;
+        GameObject icecreamsItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Icecreams"));
         icecreamsItem.transform.parent = scrollRoot;
         icecreamsItem.transform.localPosition = new Vector3(0, 0, -2.0f);
 
         // The full-game offer is hidden once the full game is owned.
         if (!LevelManager.IsFullGame())
         {
-            GameObject fullGameItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/FullGame")) as GameObject;
+            GameObject fullGameItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/FullGame"));
             fullGameItem.transform.parent = scrollRoot;
             fullGameItem.transform.localPosition = new Vector3(0, 0, -2.0f);
         }
 
-        GameObject donateItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Donate")) as GameObject;
+        GameObject donateItem = Instantiate(Resources.Load<GameObject>("Prefabs/ShopItems/Donate"));
         donateItem.transform.parent = scrollRoot;
         donateItem.transform.localPosition = new Vector3(0, 0, -2.0f);
     }

@@ -19,7 +19,7 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 				Debug.LogError("Assets/Resources/" + path + ".prefab could not be located.");
 				return null;
 			}
-			ptr = ((GameObject)Instantiate(prefab)).GetComponent<T>();
+			ptr = Instantiate(prefab).GetComponent<T>();
 			if (ptr == null)
 			{
 				Debug.LogError(typeof(T).Name + " Component not found in Assets/Resources/" + path + ".prefab");
